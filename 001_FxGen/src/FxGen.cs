@@ -1,0 +1,64 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace FxGen
+{
+    public class FxGenResult
+    {
+        public int width;
+        public int height;
+    }
+    public class FxGen : IDisposable
+    {
+        unsafe NEngineOp* pgen;
+        unsafe NBitmap* pbmp;
+
+        public unsafe FxGen()
+        {
+            pgen = Module1.gNFxGen_GetEngine();
+
+        }
+        private void ajo()
+        {
+        }
+        public unsafe void Load(string fullpath)
+        {
+            // The ANSI copy lives in unmanaged memory, so the native loader receives a stable
+            // pointer.
+            sbyte* pchar = (sbyte*)Marshal.StringToHGlobalAnsi(fullpath);
+            Module1.xp(pgen, pchar);
+        }
+        public unsafe void GetData(uint [] data)
+        {
+            int i;
+            uint* puint;
+
+            NBitmap* bmp;
+            bmp = pbmp;
+            // Pixel pointer and dimensions are read at fixed byte offsets in the native bitmap:
+            // pixels at 312, dimensions at 316 and 320.
+            puint = *(uint**)((nint)bmp + 312);
+            // Pixel count is the product of the two ints, e.g. 256 by 256 gives 65536; data must
+            // hold at least that many elements.
+            int total = *(int*)((nint)bmp + 320) * *(int*)((nint)bmp + 316);
+            for (i = 0; i < total; i++){
+                data[i] = *puint;
+                puint++;
+            }
+        }
+        #region IDisposable Members
+        protected virtual void Dispose(bool disposing)
+        {
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        
+        #endregion IDisposable Members
+    }
+
+}

@@ -30,24 +30,24 @@ namespace Dalledex.Configuration
         {
             get
             {
-                // An absent or empty Mode gives the Default load method; an unknown value throws.
+                // An absent or empty Mode gives the recommended StagedLoadingByFullyQualifiedTypes; an unknown value throws.
                 string value = _xmlHandler.ReadValue("Dalledex/Core", "Mode", "");
 
                 switch (value)
                 {
                     case "ByDirectories":
-                        _loadMethod = PluginLoadMethod.ByDirectories;
+                        _loadMethod = PluginLoadMethod.StagedLoadingByDirectories;
                         break;
-                    // Both spellings map to ByFullTypes, so either one in the file is accepted.
+                    // Both spellings map to StagedLoadingByFullyQualifiedTypes, so either one in the file is accepted.
                     case "ByAssemblyQualifedTypes":
                     case "ByFullTypes":
-                        _loadMethod = PluginLoadMethod.ByFullTypes;
+                        _loadMethod = PluginLoadMethod.StagedLoadingByFullyQualifiedTypes;
                         break;
                     case "ByTypes":
-                        _loadMethod = PluginLoadMethod.ByTypes;
+                        _loadMethod = PluginLoadMethod.StagedLoadingByTypes;
                         break;
                     case "":
-                        _loadMethod = PluginLoadMethod.Default;
+                        _loadMethod = PluginLoadMethod.StagedLoadingByFullyQualifiedTypes;
                         break;
                     default:
                         throw new ArgumentException("Unknown mode specified in Dalledex/Core", "LoadMethod");
@@ -100,7 +100,7 @@ namespace Dalledex.Configuration
                 // is null, and that field is cleared nowhere in this class.
                 if (_stages == null)
                 {
-                    if (_loadMethod == PluginLoadMethod.ByDirectories)
+                    if (_loadMethod == PluginLoadMethod.StagedLoadingByDirectories)
                         _stages = _xmlHandler.GetPaths("Dalledex/Core/PluginDirectories", "Stage");
                     else
                         _stages = _xmlHandler.GetPaths("Dalledex/Core/Plugins", "Stage");

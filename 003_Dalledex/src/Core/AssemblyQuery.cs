@@ -55,7 +55,7 @@ namespace Dalledex.Core
                     if (baseType.IsInterface && (type.GetInterface(baseType.FullName) == null))
                         continue;
 
-                    if (!type.IsSubclassOf(baseType))
+                    if (!baseType.IsInterface && !type.IsSubclassOf(baseType))
                         continue;
                 }
 

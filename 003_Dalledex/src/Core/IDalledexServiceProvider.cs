@@ -28,6 +28,30 @@ namespace Dalledex.Core
     }
 
     /// <summary>
+    /// A provider that services are added to, under a type and optionally a name; while Active is
+    /// false it hides every service.
+    /// </summary>
+    [CompletionStatus(DevelopmentState.Complete)]
+    public interface IDalledexServiceContainer : IDalledexServiceProvider
+    {
+        bool Active { get; set; }
+        void AddService<T>(DalledexServiceCreatorCallback<T> callback);
+        void AddService<T>(DalledexServiceCreatorCallback<T> callback, string name);
+        void AddService<T>(T service);
+        void AddService<T>(T service, string name);
+    }
+
+    /// <summary>
+    /// The provider at the root, which answers from the containers it creates for the plugins.
+    /// </summary>
+    [CompletionStatus(DevelopmentState.Complete)]
+    public interface IDalledexRootServiceProvider : IDalledexServiceProvider
+    {
+        IDalledexServiceContainer CreateContainer();
+        void RemoveContainer(IDalledexServiceContainer container);
+    }
+
+    /// <summary>
     /// Chooses how plugin assemblies are found and which hint identifies them; only the directory
     /// method carries test coverage.
     /// </summary>

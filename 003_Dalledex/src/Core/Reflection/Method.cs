@@ -32,11 +32,11 @@ namespace Dalledex.Core.Reflection
         /// </summary>
         /// <returns>Returns the result of the method invocation</returns>
         /// <seealso cref="System.Reflection.MethodInfo.Invoke"/>
-        public TypeObject Invoke(params object[] parameters)
+        public TypeReturn Invoke(params object[] parameters)
         {
             // The stored object is passed as the target on each call, and the parameters are
             // handed on unchanged as one array.
-            return (TypeObject)_delegate(_object, parameters);
+            return (TypeReturn)_delegate(_object, parameters);
         }
     }
 }

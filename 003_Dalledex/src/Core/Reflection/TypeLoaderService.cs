@@ -35,7 +35,7 @@ namespace Dalledex.Core.Reflection
                     if (invokeType.IsInterface && (type.GetInterface(invokeType.FullName) == null))
                         continue;
 
-                    if (!type.IsSubclassOf(invokeType))
+                    if (!invokeType.IsInterface && !type.IsSubclassOf(invokeType))
                         continue;
                 }
 

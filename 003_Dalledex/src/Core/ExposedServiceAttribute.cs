@@ -1,0 +1,25 @@
+using System;
+
+namespace Dalledex.Core
+{
+    /// <summary>
+    /// Marks a plugin class as offering a service of the given type; the attribute may appear
+    /// several times on one class, once per service, and is not inherited.
+    /// </summary>
+    [CompletionStatus(DevelopmentState.Complete)]
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = false)]
+    public sealed class ExposedServiceAttribute : Attribute
+    {
+        private Type _serviceType;
+
+        public Type ServiceType
+        {
+            get { return _serviceType; }
+        }
+
+        public ExposedServiceAttribute(Type serviceType)
+        {
+            _serviceType = serviceType;
+        }
+    }
+}

@@ -199,9 +199,7 @@ namespace Dalledex.Math
         /// </summary>
         public void Offset(ref Vector3 offset)
         {
-            // Min has the offset subtracted while Max has it added, so an offset of (1,1,1) on a
-            // box from (0,0,0) to (2,2,2) gives (-1,-1,-1) to (3,3,3).
-            Vector3.Subtract(ref Min, ref offset, out Min);
+            Vector3.Add(ref Min, ref offset, out Min);
             Vector3.Add(ref Max, ref offset, out Max);
         }
 

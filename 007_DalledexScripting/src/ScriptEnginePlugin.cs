@@ -21,25 +21,25 @@ namespace Dalledex.Scripting
         /// Each creator builds a new language object and casts it to T, which every registration
         /// below binds to IScriptLanguage itself.
         /// </summary>
-        private T CreateLanguageCSharp<T>() where T: IScriptLanguage
+        private T CreateLanguageCSharp<T>(IDalledexRootServiceProvider rootProvider) where T: IScriptLanguage
         {
             IScriptLanguage lang = new Languages.CSharp(true);
             return (T)lang;
         }
 
-        private T CreateLanguageCSharpDebug<T>() where T : IScriptLanguage
+        private T CreateLanguageCSharpDebug<T>(IDalledexRootServiceProvider rootProvider) where T : IScriptLanguage
         {
             IScriptLanguage lang = new Languages.CSharp(false);
             return (T)lang;
         }
 
-        private T CreateLanguageVB<T>() where T : IScriptLanguage
+        private T CreateLanguageVB<T>(IDalledexRootServiceProvider rootProvider) where T : IScriptLanguage
         {
             IScriptLanguage lang = new Languages.VisualBasic(true);
             return (T)lang;
         }
 
-        private T CreateLanguageVBDebug<T>() where T : IScriptLanguage
+        private T CreateLanguageVBDebug<T>(IDalledexRootServiceProvider rootProvider) where T : IScriptLanguage
         {
             IScriptLanguage lang = new Languages.VisualBasic(false);
             return (T)lang;

@@ -26,7 +26,7 @@ namespace FxGen
             // The ANSI copy lives in unmanaged memory, so the native loader receives a stable
             // pointer.
             sbyte* pchar = (sbyte*)Marshal.StringToHGlobalAnsi(fullpath);
-            Module1.xp(pgen, pchar);
+            pbmp = Module1.xp(pgen, pchar);
         }
         public unsafe void GetData(uint [] data)
         {
@@ -36,11 +36,11 @@ namespace FxGen
             NBitmap* bmp;
             bmp = pbmp;
             // Pixel pointer and dimensions are read at fixed byte offsets in the native bitmap:
-            // pixels at 312, dimensions at 316 and 320.
+            // pixels at 312, the two dimensions right after that pointer, whatever its size.
             puint = *(uint**)((nint)bmp + 312);
             // Pixel count is the product of the two ints, e.g. 256 by 256 gives 65536; data must
             // hold at least that many elements.
-            int total = *(int*)((nint)bmp + 320) * *(int*)((nint)bmp + 316);
+            int total = *(int*)((nint)bmp + 312 + sizeof(uint*) + 4) * *(int*)((nint)bmp + 312 + sizeof(uint*));
             for (i = 0; i < total; i++){
                 data[i] = *puint;
                 puint++;

@@ -70,6 +70,13 @@ namespace Dalledex.Tests
             Assert.Contains("No.Such.Plugin", error.Message);
             Assert.Throws<PluginLoadException>(() => Start("<Core><Plugins Stage='0'><Plugin>" +
                 typeof(NeedsFormatPlugin).AssemblyQualifiedName + "</Plugin></Plugins></Core>"));
+
+            string tests = Path.Combine(Folder, "tests");
+            Directory.CreateDirectory(tests);
+            File.Copy(typeof(StartupTests).Assembly.Location, Path.Combine(tests, "Dalledex.Tests.dll"));
+            error = Assert.Throws<PluginLoadException>(() => Start("<Core Mode='ByDirectories'><PluginDirectories Stage='0'><Directory>" +
+                tests + "</Directory></PluginDirectories></Core>"));
+            Assert.Contains(tests, error.Message);
         }
 
         [Fact]

@@ -34,18 +34,21 @@ namespace Dalledex.Tests
             public string[] GetAssembliesToIgnore() { return new string[0]; }
         }
 
-        string CopyCore(string folder)
+        /// <summary>
+        /// Copies an assembly into a folder of the test's own and returns that folder.
+        /// </summary>
+        string CopyAssembly(string assemblyPath, string folder)
         {
-            string path = Path.Combine(Folder, folder, "Dalledex.Core.dll");
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.Copy(CorePath, path);
+            string path = Path.Combine(Folder, folder);
+            Directory.CreateDirectory(path);
+            File.Copy(assemblyPath, Path.Combine(path, Path.GetFileName(assemblyPath)));
             return path;
         }
 
         [Fact]
         public void StartsPluginsByDirectoriesByFullNamesAndByReferencedTypes()
         {
-            CopyCore("plugins");
+            CopyAssembly(CorePath, "plugins");
             using (DalledexRootServiceProvider root = Start("<Core Mode='ByDirectories'><PluginDirectories Stage='0'><Directory>" +
                 Path.Combine(Folder, "plugins") + "</Directory></PluginDirectories></Core>"))
             {
@@ -71,9 +74,7 @@ namespace Dalledex.Tests
             Assert.Throws<PluginLoadException>(() => Start("<Core><Plugins Stage='0'><Plugin>" +
                 typeof(NeedsFormatPlugin).AssemblyQualifiedName + "</Plugin></Plugins></Core>"));
 
-            string tests = Path.Combine(Folder, "tests");
-            Directory.CreateDirectory(tests);
-            File.Copy(typeof(StartupTests).Assembly.Location, Path.Combine(tests, "Dalledex.Tests.dll"));
+            string tests = CopyAssembly(typeof(StartupTests).Assembly.Location, "tests");
             error = Assert.Throws<PluginLoadException>(() => Start("<Core Mode='ByDirectories'><PluginDirectories Stage='0'><Directory>" +
                 tests + "</Directory></PluginDirectories></Core>"));
             Assert.Contains(tests, error.Message);
@@ -82,7 +83,7 @@ namespace Dalledex.Tests
         [Fact]
         public void PluginsAreDiscoveredInFoldersAndAssemblies()
         {
-            CopyCore(Path.Combine("plugins", "nested"));
+            CopyAssembly(CorePath, Path.Combine("plugins", "nested"));
             WriteFile(Path.Combine("plugins", "native.dll"), "not an assembly");
             IPluginService plugins = Start("<Core/>").GetService<IPluginService>();
             string pluginName = typeof(TypeLoaderServicePlugin).FullName;

@@ -57,6 +57,7 @@ namespace Dalledex.Tests
             IDoubleDispatchService<Shape, Renderer, int, string> dispatch =
                 StartFactory(out root).CreateDispatchService<Shape, Renderer, int, string>("Draw", implementation, false);
 
+            Assert.Equal("circle 1", dispatch.Execute(new Circle(), new PlainRenderer(), 1));
             Assert.Equal("circle 2", dispatch.Execute(new Circle(), new Renderer(), 2));
             Assert.Equal("shape 3", dispatch.Execute(new Square(), new Renderer(), 3));
             Assert.Equal("shape 4", dispatch.Execute(null, new Renderer(), 4));
@@ -66,14 +67,17 @@ namespace Dalledex.Tests
             Assert.Equal("circle 8", dispatch.Execute(new Circle(), new PlainRenderer(), 8));
         }
 
-        [Fact]
-        public void APairWithNoMethodGivesTheDefault()
+        [Theory]
+        [InlineData(MemoryImplementation.Dictionary)]
+        [InlineData(MemoryImplementation.List)]
+        public void APairWithNoMethodGivesTheDefault(MemoryImplementation implementation)
         {
             DalledexRootServiceProvider root;
             IDoubleDispatchService<IShape, Renderer, int, string> dispatch =
-                StartFactory(out root).CreateDispatchService<IShape, Renderer, int, string>("Draw", false);
+                StartFactory(out root).CreateDispatchService<IShape, Renderer, int, string>("Draw", implementation, false);
 
             Assert.Equal("any shape", dispatch.Execute(null, new Renderer(), 1));
+            Assert.Equal("circle 1", dispatch.Execute(new Circle(), new Renderer(), 1));
             Assert.Null(dispatch.Execute(new Triangle(), new Renderer(), 1));
         }
     }

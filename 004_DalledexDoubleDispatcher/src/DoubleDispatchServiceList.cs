@@ -249,10 +249,10 @@ namespace Dalledex.DoubleDispatcher
                 // one for each derived type since the derived types may actually pass through us
 
                 Type endAType = typeof(TypeA).BaseType;
-                // The walk stops below TypeA, so TypeA's own base types are never tried; aType
-                // must be TypeA or derive from it or the loop reaches null and throws.
+                // The walk stops below TypeA, so TypeA's own base types are never tried; for an
+                // interface TypeA, whose BaseType is null, it stops when the walk runs out.
                 Type tempAType = aType;
-                while (!endAType.Equals(tempAType))
+                while (tempAType != null && !tempAType.Equals(endAType))
                 {
                     // go through again, this time looking for the base type
                     for (int i = 0; i < aList.Methods.Count; i++)
@@ -310,14 +310,13 @@ namespace Dalledex.DoubleDispatcher
                     if (_mappings[i].Type == tempBType)
                     {
                         aList = _mappings[i];
-                        // This search reuses bType, not tempBType, so reflection here only
-                        // inspects methods declared on bType; only cached entries in the base
-                        // type's list can match.
-                        method = FindDelegateInAHierarchy(aType, bType, ref aList);
+                        // Reflection here inspects the methods declared on the base type, and the
+                        // pair found is cached for it.
+                        method = FindDelegateInAHierarchy(aType, tempBType, ref aList);
                         if (method != null)
                         {
-                            // The inner search may already have cached the pair, so registering
-                            // again would throw.
+                            // The pair is cached for bType too, unless it already is, since
+                            // registering again would throw.
                             if (!IsRegistered(aType, bType))
                                 RegisterFromTypes(aType, bType, method);
                             return;

@@ -65,6 +65,16 @@ namespace Dalledex.Tests
         }
 
         [Fact]
+        public void ScriptsUseAnAssemblyReferencedByName()
+        {
+            IScriptEngine engine = CSharpEngine();
+            engine.AddReferenceFile("Dalledex.Math");
+            engine.Add("public static float Length() { Dalledex.Math.Vector2 v = new Dalledex.Math.Vector2(3, 4); return Dalledex.Math.Vector2.Length(ref v); }", true, true, "Measure");
+            engine.Compile();
+            Assert.Equal(5f, engine.RunStaticMethod<float>("Measure", "Length"));
+        }
+
+        [Fact]
         public void CompileErrorsCountLinesFromTheUsersCode()
         {
             IScriptEngine engine = CSharpEngine();

@@ -234,7 +234,7 @@ namespace Dalledex.Scripting
 			// Loads the named assembly and adds the full path of the file with the given short
 			// name. For example, AddReferenceFile("Foo") looks for "Foo.dll" inside assembly Foo.
 			Assembly assembly = Assembly.LoadWithPartialName(assemblyName);
-			ReferencedAssemblies.Add(assembly.GetFile(assemblyShortFileName).Name);
+			ReferencedAssemblies.Add(assembly.GetModule(assemblyShortFileName).FullyQualifiedName);
 		}
 
 		public void AddReferenceFile(string assemblyName)

@@ -157,8 +157,9 @@ namespace Dalledex.Tests
 
             Assert.IsType<DalledexServiceContainer>(loader.InstanceType<IDalledexServiceContainer>(typeof(DalledexServiceContainer), new object[] { root }, true));
             string path = Path.Combine(Folder, "made.xml");
+            root.GetService<IPluginService>().ReferenceAssembly(typeof(XmlFileConfigurationService).Assembly.Location);
             IConfigurationService settings = loader.InstanceType<IConfigurationService>("Dalledex.Configuration",
-                typeof(XmlFileConfigurationService).AssemblyQualifiedName, new object[] { path }, true);
+                typeof(XmlFileConfigurationService).FullName, new object[] { path }, true);
             settings.WriteValue("A", "B", 1);
             Assert.True(File.Exists(path));
             Assert.Null(loader.InstanceType<IConfigurationService>("No.Such.Assembly", "No.Such.Type", null, false));

@@ -1,6 +1,7 @@
 /*
  * Offers ITypeLoaderService as a plugin. On load it registers one TypeLoaderService, built around
- * the plugin's own container, and always reports success so that the base class goes on to Start.
+ * the root provider so that it reaches ITypeResolutionService, in the plugin's own container, and
+ * always reports success so that the base class goes on to Start.
  */
 namespace Dalledex.Core.Reflection
 {
@@ -19,7 +20,7 @@ namespace Dalledex.Core.Reflection
 		/// <returns>Always true.</returns>
 		protected override bool RegisterServices(IDalledexServiceContainer serviceContainer)
 		{
-			serviceContainer.AddService<ITypeLoaderService>(new TypeLoaderService(serviceContainer));
+			serviceContainer.AddService<ITypeLoaderService>(new TypeLoaderService(ServiceProvider));
 			return true;
 		}
 	}

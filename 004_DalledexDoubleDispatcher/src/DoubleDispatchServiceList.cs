@@ -205,24 +205,6 @@ namespace Dalledex.DoubleDispatcher
         }
 
         /// <summary>
-        /// Determines whether a method is already registered for the given concrete types
-        /// </summary>
-        /// <param name="aType"></param>
-        /// <param name="bType"></param>
-        /// <returns></returns>
-        private bool IsRegistered(Type aType, Type bType)
-        {
-            foreach (TypesList data in _mappings)
-            {
-                // Only the first list whose type matches is checked, since each B type has at most
-                // one list.
-                if (data.Type == bType)
-                    return data.Methods.Exists(m => m.Type == aType);
-            }
-            return false;
-        }
-
-        /// <summary>
         /// Finds a registered method in aType's heirarchy for bType
         /// </summary>
         /// <param name="aType"></param>
@@ -315,10 +297,9 @@ namespace Dalledex.DoubleDispatcher
                         method = FindDelegateInAHierarchy(aType, tempBType, ref aList);
                         if (method != null)
                         {
-                            // The pair is cached for bType too, unless it already is, since
-                            // registering again would throw.
-                            if (!IsRegistered(aType, bType))
-                                RegisterFromTypes(aType, bType, method);
+                            // The inner search cached the pair for the base type only, so it is
+                            // cached for bType here.
+                            RegisterFromTypes(aType, bType, method);
                             return;
                         }
                     }

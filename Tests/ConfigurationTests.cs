@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text;
 using Dalledex.Configuration;
 using Dalledex.Core;
 using Xunit;
@@ -32,6 +33,14 @@ namespace Dalledex.Tests
             Window layout = reread.ReadClass<Window>("App/Layout");
             Assert.Equal(3, layout.Width);
             Assert.Equal("main", layout.Title);
+
+            byte[] xml = Encoding.UTF8.GetBytes("<Configuration><App Width='1'/></Configuration>");
+            MemoryStream stream = new MemoryStream();
+            stream.Write(xml, 0, xml.Length);
+            stream.Position = 0;
+            new XmlHandler(stream, true).WriteValue("App", "Width", 2);
+            stream.Position = 0;
+            Assert.Equal(2, new XmlHandler(stream, false).ReadValue("App", "Width", 0));
         }
 
         [Fact]
@@ -78,6 +87,11 @@ namespace Dalledex.Tests
             string path = WriteFile("settings.xml", "<Configuration><Editor LoadFromFile='editor.xml'/><Main Size='1'/></Configuration>");
             XmlFileConfigurationService settings = new XmlFileConfigurationService(path);
             Assert.Equal(12, settings.ReadValue("Editor/Font", "Size", 0));
+            settings.WriteValue("Editor/Font", "Size", 14);
+            settings.WriteValue("Editor/Margin", "Width", 2);
+            XmlFileConfigurationService reread = new XmlFileConfigurationService(path);
+            Assert.Equal(14, reread.ReadValue("Editor/Font", "Size", 0));
+            Assert.Equal(2, reread.ReadValue("Editor/Margin", "Width", 0));
 
             WriteFile("settings.xml", "<Configuration><Main Size='2'/></Configuration>");
             Assert.Equal(1, settings.ReadValue("Main", "Size", 0));

@@ -106,9 +106,9 @@ namespace Dalledex.Configuration
                         _stages = _xmlHandler.GetPaths("Dalledex/Core/Plugins", "Stage");
                 }
                 
-                // Stage paths are ordered as plain strings, so for example Stage='10' sorts before
-                // Stage='2'.
-                Array.Sort(_stages);
+                // Stage paths are ordered by their Stage number, so for example Stage='2' comes
+                // before Stage='10'.
+                Array.Sort(_stages, (x, y) => _xmlHandler.ReadValue(x, "Stage", 0).CompareTo(_xmlHandler.ReadValue(y, "Stage", 0)));
                 return _stages.Length;
             }
         }

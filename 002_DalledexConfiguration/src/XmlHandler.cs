@@ -56,11 +56,16 @@ namespace Dalledex.Configuration
 
         /// <summary>
         /// Writes back to whichever target was last loaded or saved, either the stream or the file
-        /// name.
+        /// name. The stream's content is replaced, not appended to.
         /// </summary>
         public void Save()
         {
-            if (_usingStreams) SaveAs(_xmlDataStoreStream);
+            if (_usingStreams)
+            {
+                _xmlDataStoreStream.Position = 0;
+                _xmlDataStoreStream.SetLength(0);
+                SaveAs(_xmlDataStoreStream);
+            }
             else SaveAs(_xmlDataStoreName);
         }
 
@@ -79,7 +84,8 @@ namespace Dalledex.Configuration
 
         /// <summary>
         /// Any current stream is closed here, so once the handler moves to a file the stream it was
-        /// given cannot be used again.
+        /// given cannot be used again. Each section loaded from an external file is written back to
+        /// that file, resolved beside the new file name as loading resolves it.
         /// </summary>
         public void SaveAs(string xmlDataStoreFilename)
         {
@@ -92,6 +98,8 @@ namespace Dalledex.Configuration
             }
 
             _xmlDataStore.Save(_xmlDataStoreName);
+            foreach (KeyValuePair<string, XmlDocument> external in _xmlExternalStoreHash)
+                external.Value.Save(Path.Combine(Path.GetDirectoryName(_xmlDataStoreName), _xmlDataStore.DocumentElement[external.Key].GetAttribute("LoadFromFile")));
         }
 
         /// <summary>
@@ -197,7 +205,7 @@ namespace Dalledex.Configuration
                 XmlNode settingNode = FindSetting(xPath, true);
                 // Records the runtime type name next to the serialized content; ReadClass does not
                 // read this attribute back.
-                settingNode.Attributes.Append(_xmlDataStore.CreateAttribute("ObjectType")).InnerText = type.ToString();
+                settingNode.Attributes.Append(settingNode.OwnerDocument.CreateAttribute("ObjectType")).InnerText = type.ToString();
                 settingNode.InnerXml = XmlHandler.SerializeObjectToString(value, type);
 
                 if (_saveAutomatically) Save();
@@ -231,7 +239,7 @@ namespace Dalledex.Configuration
                         settingNode.InnerText = value.ToString();
                     }
                     else
-                        attribute = _xmlDataStore.CreateAttribute(valueAttributeName);
+                        attribute = settingNode.OwnerDocument.CreateAttribute(valueAttributeName);
                 }
                 if (attribute != null)
                     settingNode.Attributes.Append(attribute).Value = value.ToString();
@@ -256,15 +264,17 @@ namespace Dalledex.Configuration
                 XmlNode settingNode = FindSetting(xPath, true);
                 if (settingNode == null) throw new XmlException("Unable to create setting path [" + xPath + "]");
 
+                // The list is read whole by Count before the first removal, which would otherwise end
+                // its lazy walk early.
                 XmlNodeList nodes = settingNode.SelectNodes(valueElementName);
-                foreach (XmlNode node in nodes)
+                for (int i = nodes.Count - 1; i >= 0; i--)
                 {
-                    settingNode.RemoveChild(node);
+                    settingNode.RemoveChild(nodes[i]);
                 }
 
                 foreach (T value in values)
                 {
-                    settingNode.AppendChild(_xmlDataStore.CreateElement(valueElementName)).InnerText = value.ToString();
+                    settingNode.AppendChild(settingNode.OwnerDocument.CreateElement(valueElementName)).InnerText = value.ToString();
                 }
 
                 if (_saveAutomatically) Save();
@@ -475,7 +485,7 @@ namespace Dalledex.Configuration
                 bool parseSyntax = path1.Contains("[") && path1.Contains("]");
 
                 // Only a plain first segment can redirect the walk into an external section's
-                // document.
+                // document; nodes created below it then belong to that document.
                 if (i == 0 && !parseSyntax)
                 {
                     XmlDocument tmpXmlDoc;
@@ -504,12 +514,12 @@ namespace Dalledex.Configuration
                         // unquoted value is kept exactly as written.
                         if (keyValue[0] == '\'' || keyValue[0] == '"') keyValue = keyValue.Substring(1, keyValue.Length - 2);
 
-                        node = currentNode.AppendChild(_xmlDataStore.CreateElement(path1));
-                        node.Attributes.Append(_xmlDataStore.CreateAttribute(keyName)).Value = keyValue;
+                        node = currentNode.AppendChild(currentNode.OwnerDocument.CreateElement(path1));
+                        node.Attributes.Append(currentNode.OwnerDocument.CreateAttribute(keyName)).Value = keyValue;
                     }
                     else
                     {
-                        node = currentNode.AppendChild(_xmlDataStore.CreateElement(path1));
+                        node = currentNode.AppendChild(currentNode.OwnerDocument.CreateElement(path1));
                     }
                 }
                 else if (node == null) return null;

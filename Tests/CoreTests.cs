@@ -46,6 +46,7 @@ namespace Dalledex.Tests
                 "<member name='T:Dalledex.Core.PluginService'><summary>Finds plugins.</summary></member>" +
                 "<member name='M:Dalledex.Core.PluginService.GetPlugin(Dalledex.Core.PluginInformation)'>" +
                 "<summary>\n   Returns the plugin\n   that runs.\n  </summary></member>" +
+                "<member name='M:Dalledex.Core.PluginService.#ctor(Dalledex.Core.IDalledexRootServiceProvider)'><summary>Made by the root.</summary></member>" +
                 "</members></doc>");
             AssemblyDevelopmentInformation report = new AssemblyDevelopmentInformation(typeof(PluginService).Assembly, notes);
 
@@ -64,6 +65,7 @@ namespace Dalledex.Tests
             MemberStatus getPlugin = pluginService.Members.Single(m => m.Name == "GetPlugin");
             Assert.Equal("Returns the plugin" + Environment.NewLine + "that runs." + Environment.NewLine, getPlugin.XmlSummary);
             Assert.Equal("", pluginService.Members.Single(m => m.Name == "RunPlugins").XmlSummary);
+            Assert.Equal("Made by the root." + Environment.NewLine, pluginService.Members.Single(m => m.Name == ".ctor").XmlSummary);
         }
 
         [Fact]

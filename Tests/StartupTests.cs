@@ -138,6 +138,10 @@ namespace Dalledex.Tests
             Assert.Same(configuration, types.GetAssembly(configuration.GetName()));
             Assert.Equal(new Uri(configuration.Location), new Uri(types.GetPathOfAssembly(configuration.GetName())));
             Assert.Null(types.GetType("Dalledex.Configuration.NoSuchType"));
+
+            ((IPluginService)types).ReferenceAssembly(typeof(Dalledex.Math.Vector2).Assembly.Location);
+            Assert.Same(typeof(Dalledex.Math.Vector2), types.GetType("Dalledex.Math.Vector2", true));
+            Assert.Throws<TypeLoadException>(() => types.GetType("Dalledex.Math.NoSuchType", true));
         }
 
         [Fact]
@@ -149,6 +153,7 @@ namespace Dalledex.Tests
 
             Assert.IsType<TypeLoaderServicePlugin>(loader.InstanceAllTypes<ServicePluginBase>(CorePath).Single());
             Assert.IsType<TypeLoaderServicePlugin>(loader.InstanceAllTypes<IPlugin>(CorePath).Single());
+            Assert.IsType<DalledexServiceContainer>(loader.InstanceAllTypes<IDalledexServiceContainer>(CorePath, root).Single());
             Assert.Equal(new[] { "Dalledex.Core.Reflection.TypeLoaderServicePlugin", "Dalledex.Core.ServicePluginBase" },
                 loader.GetAllTypes<ServicePluginBase>(CorePath).Select(t => t.FullyQualifiedTypeName).OrderBy(n => n));
             Assert.Equal(new[] { "Dalledex.Core.IPlugin", "Dalledex.Core.PluginBase", "Dalledex.Core.Reflection.TypeLoaderServicePlugin", "Dalledex.Core.ServicePluginBase" },
@@ -163,6 +168,7 @@ namespace Dalledex.Tests
             settings.WriteValue("A", "B", 1);
             Assert.True(File.Exists(path));
             Assert.Null(loader.InstanceType<IConfigurationService>("No.Such.Assembly", "No.Such.Type", null, false));
+            Assert.IsType<Dalledex.Math.Vector2>(loader.InstanceType<object>("Dalledex.Math", "Dalledex.Math.Vector2", null, true));
         }
     }
 }

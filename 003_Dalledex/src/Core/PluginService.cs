@@ -131,15 +131,21 @@ namespace Dalledex.Core
 			// A fresh domain per call keeps the inspected assembly out of this domain. The
 			// AssemblyQuery instance is created inside it from the Dalledex.Core assembly.
 			AppDomain newDomain = AppDomain.CreateDomain("AssemblyQuery Loader");
-			AssemblyQuery runner = newDomain.CreateInstanceAndUnwrap(
-				"Dalledex.Core", "Dalledex.Core.AssemblyQuery")
-				as AssemblyQuery;
+			PluginInformation ret;
+			try
+			{
+				AssemblyQuery runner = newDomain.CreateInstanceAndUnwrap(
+					"Dalledex.Core", "Dalledex.Core.AssemblyQuery")
+					as AssemblyQuery;
 
-			PluginInformation ret = runner.GetPluginInformation(assembly, type);
-
-			// Unloading discards everything the query loaded; the result has already come back to
-			// this domain by then.
-			AppDomain.Unload(newDomain);
+				ret = runner.GetPluginInformation(assembly, type);
+			}
+			finally
+			{
+				// Unloading discards everything the query loaded, also when the query throws; the
+				// result has already come back to this domain by then.
+				AppDomain.Unload(newDomain);
+			}
 			return ret;
 		}
 
@@ -150,13 +156,19 @@ namespace Dalledex.Core
 		{
 			if (_disposed) throw new ObjectDisposedException("PluginService");
 			AppDomain newDomain = AppDomain.CreateDomain("AssemblyQuery Loader");
-			AssemblyQuery runner = newDomain.CreateInstanceAndUnwrap(
-				"Dalledex.Core", "Dalledex.Core.AssemblyQuery")
-				as AssemblyQuery;
+			List<PluginInformation> pil;
+			try
+			{
+				AssemblyQuery runner = newDomain.CreateInstanceAndUnwrap(
+					"Dalledex.Core", "Dalledex.Core.AssemblyQuery")
+					as AssemblyQuery;
 
-			List<PluginInformation> pil = runner.GetPluginInformations(assembly);
-
-			AppDomain.Unload(newDomain);
+				pil = runner.GetPluginInformations(assembly);
+			}
+			finally
+			{
+				AppDomain.Unload(newDomain);
+			}
 			// The list from the other domain is copied into a new collection here.
 			PluginInformationCollection pic = new PluginInformationCollection();
 			pic.Add(pil);
@@ -406,7 +418,8 @@ namespace Dalledex.Core
 				{
 					if (refName.FullName == name.FullName)
 					{
-						Assembly ass = Assembly.LoadFrom(refName.CodeBase);
+						// These names carry no CodeBase, so they are loaded by name.
+						Assembly ass = Assembly.Load(refName);
 						if (ass != null) return ass;
 					}
 				}
@@ -453,15 +466,17 @@ namespace Dalledex.Core
 			if (t == null && !_cachedTypes.TryGetValue(name, out t))
 			{
 				// Referenced assemblies are scanned in dictionary order, and the first one
-				// containing the name wins.
+				// containing the name wins; throwOnError throws only once none of them holds it.
 				foreach (AssemblyName an in _references.Values)
 				{
 					Assembly ass = GetAssembly(an);
 					if (ass == null)
 						continue;
-					if ((t = ass.GetType(name, throwOnError, ignoreCase)) != null)
+					if ((t = ass.GetType(name, false, ignoreCase)) != null)
 						break;
 				}
+				if (t == null && throwOnError)
+					throw new TypeLoadException("Could not find type " + name + " in the referenced assemblies.");
 			}
 			// Every result is cached, whichever step found it; null is not cached.
 			CacheType(t);

@@ -55,7 +55,8 @@ namespace Dalledex.Core
         {
             if (!_disposed)
             {
-                if (disposing)
+                // A plugin that was never loaded has no container to release.
+                if (disposing && _serviceContainer != null)
                 {
                     _serviceContainer.Active = false;
 			        _serviceProvider.RemoveContainer(_serviceContainer);

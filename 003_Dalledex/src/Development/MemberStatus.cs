@@ -175,9 +175,11 @@ namespace Dalledex.Development
                 string memberName = "";
                 switch (_memberType)
                 {
-                    case MemberTypes.Constructor:
-                    // Constructors share the method prefix. Example: a property Hi on type
-                    // Dalledex.Foo gives "P:" and ".Hi", so the search key becomes "P:Dalledex.Foo.Hi".
+                    // Constructors share the method prefix, and documentation IDs write their
+                    // reflected names .ctor and .cctor as #ctor and #cctor. Example: a property Hi
+                    // on type Dalledex.Foo gives "P:" and ".Hi", so the search key becomes
+                    // "P:Dalledex.Foo.Hi".
+                    case MemberTypes.Constructor: typename = "M:"; memberName = "." + Name.Replace('.', '#'); break;
                     case MemberTypes.Method: typename = "M:"; memberName = "." + Name; break;
                     case MemberTypes.Field: typename = "F:"; memberName = "." + Name; break;
                     case MemberTypes.Property: typename = "P:"; memberName = "." + Name; break;
@@ -185,18 +187,20 @@ namespace Dalledex.Development
                     default: typename = "T:"; break;
                 }
 
-                // A prefix match is used instead of equality so that method IDs ending in a
-                // parameter list, such as "M:Dalledex.Foo.Bar(System.String)", match the key
-                // "M:Dalledex.Foo.Bar". SelectSingleNode returns the first match in document order,
-                // so all overloads get the first one's notes. The path starts below the root
-                // element, matching the doc/members/member layout.
-                string xPath = "members/member[starts-with(@name,'" + typename + _typeInfo.FullyQualifiedTypeName + memberName +"')]/summary";
+                // The ID is the key itself, or the key followed by a parameter list or generic
+                // arity, so "M:Dalledex.Foo.Bar(System.String)" matches the key "M:Dalledex.Foo.Bar"
+                // but "M:Dalledex.Foo.BarBaz" does not. SelectSingleNode returns the first match in
+                // document order, so all overloads get the first one's notes. The path starts below
+                // the root element, matching the doc/members/member layout.
+                string key = typename + _typeInfo.FullyQualifiedTypeName + memberName;
+                string match = "[@name='" + key + "' or starts-with(@name,'" + key + "(') or starts-with(@name,'" + key + "``')]";
+                string xPath = "members/member" + match + "/summary";
 
                 FillStringFromNode(
                     xmlDocNotes.DocumentElement.SelectSingleNode(xPath), ref _xmlSummary);
 
                 // Uses the same key, but selects remarks instead of summary.
-                xPath = "members/member[starts-with(@name,'" + typename + _typeInfo.FullyQualifiedTypeName + memberName +"')]/remarks";
+                xPath = "members/member" + match + "/remarks";
                 FillStringFromNode(
                     xmlDocNotes.DocumentElement.SelectSingleNode(xPath), ref _xmlRemarks);
             }

@@ -41,7 +41,7 @@ namespace Dalledex.Core.Reflection
 
                 // right type, now instance it, and we'll allow for exceptions to go up to the caller
 
-                ConstructorInfo ci = type.GetConstructor(new Type[] { });
+                ConstructorInfo ci = type.GetConstructor(Type.GetTypeArray(args));
                 if (ci == null)
                     continue;
 
@@ -58,16 +58,22 @@ namespace Dalledex.Core.Reflection
             // The query runs in a throwaway AppDomain that is unloaded afterwards, so assemblies
             // read here do not stay loaded in the caller's domain.
             AppDomain domain = AppDomain.CreateDomain("AssemblyQuery Loader");
+            List<TypeInformation> _infos;
+            try
+            {
+                AssemblyQuery query = domain.CreateInstanceAndUnwrap(
+                    "Dalledex.Core",
+                    "Dalledex.Core.AssemblyQuery") as AssemblyQuery;
 
-            AssemblyQuery query = domain.CreateInstanceAndUnwrap(
-                "Dalledex.Core",
-                "Dalledex.Core.AssemblyQuery") as AssemblyQuery;
-
-            // The result is used after the domain is unloaded, so it has to be passed back to this
-            // domain as a copy.
-            List<TypeInformation> _infos = query.GetTypeInformations(AssemblyName.GetAssemblyName(assemblyFile));
-
-            AppDomain.Unload(domain);
+                // The result is used after the domain is unloaded, so it has to be passed back to
+                // this domain as a copy.
+                _infos = query.GetTypeInformations(AssemblyName.GetAssemblyName(assemblyFile));
+            }
+            finally
+            {
+                // Unloaded also when the query throws, for a missing or invalid assembly file.
+                AppDomain.Unload(domain);
+            }
 
             return _infos;
         }
@@ -76,14 +82,19 @@ namespace Dalledex.Core.Reflection
         public IList<TypeInformation> GetAllTypes<T>(string assemblyFile)
         {
             AppDomain domain = AppDomain.CreateDomain("AssemblyQuery Loader");
+            List<TypeInformation> _infos;
+            try
+            {
+                AssemblyQuery query = domain.CreateInstanceAndUnwrap(
+                    "Dalledex.Core",
+                    "Dalledex.Core.AssemblyQuery") as AssemblyQuery;
 
-            AssemblyQuery query = domain.CreateInstanceAndUnwrap(
-                "Dalledex.Core",
-                "Dalledex.Core.AssemblyQuery") as AssemblyQuery;
-
-            List<TypeInformation> _infos = query.GetTypeInformations( typeof(T), AssemblyName.GetAssemblyName(assemblyFile));
-            
-            AppDomain.Unload(domain);
+                _infos = query.GetTypeInformations( typeof(T), AssemblyName.GetAssemblyName(assemblyFile));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
 
             return _infos;
         }
@@ -96,7 +107,8 @@ namespace Dalledex.Core.Reflection
         public T InstanceType<T>(AssemblyName assemblyName, string typeName, object[] args, bool throwOnError)
         {
             // Resolution order is Type.GetType, then the ITypeResolutionService if one is
-            // registered, and finally loading the assembly from the FullName of assemblyName.
+            // registered, and finally loading the assembly by assemblyName. Only that last step
+            // throws when throwOnError is set, so the service does not end the search early.
             Type type = null;
 
             type = Type.GetType(typeName);
@@ -106,7 +118,7 @@ namespace Dalledex.Core.Reflection
                 // yeah, i know a wishy-washy attempt at internal types.  this stinks
                 ITypeResolutionService service = _serviceProvider.GetService<ITypeResolutionService>();
                 if (service != null)
-                    type = service.GetType(typeName, throwOnError, false);
+                    type = service.GetType(typeName, false, false);
             }
 
             if (type == null)
@@ -117,7 +129,7 @@ namespace Dalledex.Core.Reflection
                 {
                     // When throwOnError is false, a failed load gives default(T), not an
                     // exception.
-                    assembly = Assembly.LoadFrom(assemblyName.FullName);
+                    assembly = Assembly.Load(assemblyName);
                 }
                 catch (Exception e)
                 {

@@ -14,7 +14,12 @@ namespace Dalledex.Tests
         public class Square : Shape { }
         public class Triangle : IShape { }
 
-        public class Renderer
+        public interface IRenderer
+        {
+            string Draw(Shape shape, int size);
+        }
+
+        public class Renderer : IRenderer
         {
             public string Draw(Shape shape, int size) { return "shape " + size; }
             public string Draw(Circle circle, int size) { return "circle " + size; }
@@ -24,7 +29,10 @@ namespace Dalledex.Tests
         public class FancyRenderer : Renderer
         {
             public new string Draw(Shape shape, int size) { return "fancy shape"; }
+            public string Draw(Square square, object size) { return "fancy square " + size; }
         }
+
+        public class FancyLeafRenderer : FancyRenderer { }
 
         public class PlainRenderer : Renderer { }
 
@@ -57,6 +65,7 @@ namespace Dalledex.Tests
             IDoubleDispatchService<Shape, Renderer, int, string> dispatch =
                 StartFactory(out root).CreateDispatchService<Shape, Renderer, int, string>("Draw", implementation, false);
 
+            Assert.Equal("fancy shape", dispatch.Execute(new Circle(), new FancyLeafRenderer(), 0));
             Assert.Equal("circle 1", dispatch.Execute(new Circle(), new PlainRenderer(), 1));
             Assert.Equal("circle 2", dispatch.Execute(new Circle(), new Renderer(), 2));
             Assert.Equal("shape 3", dispatch.Execute(new Square(), new Renderer(), 3));
@@ -65,6 +74,7 @@ namespace Dalledex.Tests
             Assert.Equal("shape 6", dispatch.Execute(new Square(), new PlainRenderer(), 6));
             Assert.Equal("circle 7", dispatch.Execute(new Circle(), new PlainRenderer(), 7));
             Assert.Equal("circle 8", dispatch.Execute(new Circle(), new PlainRenderer(), 8));
+            Assert.Equal("fancy square 9", dispatch.Execute(new Square(), new FancyRenderer(), 9));
         }
 
         [Theory]
@@ -73,12 +83,17 @@ namespace Dalledex.Tests
         public void APairWithNoMethodGivesTheDefault(MemoryImplementation implementation)
         {
             DalledexRootServiceProvider root;
+            DoubleDispatchServiceFactory factory = StartFactory(out root);
             IDoubleDispatchService<IShape, Renderer, int, string> dispatch =
-                StartFactory(out root).CreateDispatchService<IShape, Renderer, int, string>("Draw", implementation, false);
+                factory.CreateDispatchService<IShape, Renderer, int, string>("Draw", implementation, false);
 
             Assert.Equal("any shape", dispatch.Execute(null, new Renderer(), 1));
             Assert.Equal("circle 1", dispatch.Execute(new Circle(), new Renderer(), 1));
             Assert.Null(dispatch.Execute(new Triangle(), new Renderer(), 1));
+
+            IDoubleDispatchService<Shape, IRenderer, int, string> byInterface =
+                factory.CreateDispatchService<Shape, IRenderer, int, string>("Draw", implementation, false);
+            Assert.Equal("circle 2", byInterface.Execute(new Circle(), new PlainRenderer(), 2));
         }
     }
 }

@@ -137,7 +137,11 @@ namespace Dalledex.DoubleDispatcher
             if (_mappings.ContainsKey(pair))
                 throw new ArgumentException("RegisterFromTypes called on already registered concrete types [" + pair.typeA.ToString() + "/" + pair.typeB.ToString() + "]");
 
-            _mappings.Add(pair, executeMethod);
+            // Execute reads the dictionary without the lock, so the pair goes into a copy that then
+            // replaces it whole, and a reader never sees a dictionary being changed.
+            Dictionary<TypePair, MethodInfoDelegate> mappings = new Dictionary<TypePair, MethodInfoDelegate>(_mappings);
+            mappings.Add(pair, executeMethod);
+            _mappings = mappings;
         }
 
         /// <summary>
@@ -163,8 +167,9 @@ namespace Dalledex.DoubleDispatcher
                 Type endBType = typeof(TypeB).BaseType;
                 Type sourceBType = bType;
                 // The B walk is the outer loop, so for each B type every A base type is tried
-                // before moving to B's base; a closer B type wins over a closer A type.
-                while (method == null && !endBType.Equals(sourceBType))
+                // before moving to B's base; a closer B type wins over a closer A type. For an
+                // interface TypeB, whose BaseType is null, it stops when the walk runs out.
+                while (method == null && sourceBType != endBType)
                 {
 
                     // recurse through TypeA's hierarchy
@@ -224,8 +229,9 @@ namespace Dalledex.DoubleDispatcher
                     continue;
                 if (pars[0].ParameterType != aType)
                     continue;
-                // The second parameter may be TypeArg or any type deriving from it.
-                if (!typeof(TypeArg).IsAssignableFrom(pars[1].ParameterType))
+                // The second parameter must take any TypeArg: TypeArg itself or a type it derives
+                // from.
+                if (!pars[1].ParameterType.IsAssignableFrom(typeof(TypeArg)))
                     continue;
 
                 method = InvokeMethodInfo.CreateMethodInfoDelegate(mi);

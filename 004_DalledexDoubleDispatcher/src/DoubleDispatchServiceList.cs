@@ -152,9 +152,9 @@ namespace Dalledex.DoubleDispatcher
                 // the base-type walk pick the closest declared overload.
                 if (pars[0].ParameterType != aType)
                     continue;
-                // The second parameter type must be TypeArg or derive from it, so a handler may
-                // declare a narrower argument type than TypeArg.
-                if (!typeof(TypeArg).IsAssignableFrom(pars[1].ParameterType))
+                // The second parameter type must take any TypeArg, so it is TypeArg or a type
+                // TypeArg derives from; a narrower one would fail when invoked.
+                if (!pars[1].ParameterType.IsAssignableFrom(typeof(TypeArg)))
                     continue;
 
                 method = InvokeMethodInfo.CreateMethodInfoDelegate(mi);
@@ -284,9 +284,13 @@ namespace Dalledex.DoubleDispatcher
             Type endBType = typeof(TypeB).BaseType;
             // Starts at bType's base because bType itself was already searched by the caller.
             Type tempBType = bType.BaseType;
-            // Stops before TypeB's base, so TypeB is the last B type tried.
-            while (!endBType.Equals(tempBType))
+            // Stops before TypeB's base, so TypeB is the last B type tried; for an interface
+            // TypeB, whose BaseType is null, it stops when the walk runs out.
+            while (tempBType != endBType)
             {
+                // A base B type not seen before gets its list, as Execute gives one to bType.
+                if (!_mappings.Exists(l => l.Type == tempBType))
+                    _mappings.Add(new TypesList(tempBType));
                 for (int i = 0; i < _mappings.Count; i++)
                 {
                     if (_mappings[i].Type == tempBType)

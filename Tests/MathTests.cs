@@ -52,6 +52,10 @@ namespace Dalledex.Tests
             Near(one, Vector3.TransformNormal(ref one, ref m));
             Quaternion quarterTurn = new Quaternion { Z = (float)System.Math.Sin(System.Math.PI / 4), W = (float)System.Math.Cos(System.Math.PI / 4) };
             Near(Vector3.UnitY, Vector3.TransformCoordinate(ref x, ref quarterTurn));
+            Vector3[] inPlace = { new Vector3(1, 2, 3) };
+            Matrix turn = new Matrix { M01 = -1, M10 = 1, M22 = 1, M33 = 1 };
+            Vector3.TransformNormals(inPlace, 0, ref turn, inPlace, 0, 1);
+            Assert.Equal(new Vector3(-2, 1, 3), inPlace[0]);
             m.M33 = 0;
             Assert.Throws<ArgumentException>(() => Vector3.TransformCoordinate(ref one, ref m));
         }
@@ -77,6 +81,10 @@ namespace Dalledex.Tests
             Near(one, Vector3d.TransformNormal(ref one, ref m));
             Quaterniond quarterTurn = new Quaterniond { Z = System.Math.Sin(System.Math.PI / 4), W = System.Math.Cos(System.Math.PI / 4) };
             Near(Vector3d.UnitY, Vector3d.TransformCoordinate(ref x, ref quarterTurn));
+            Vector3d[] inPlace = { new Vector3d(1, 2, 3) };
+            Matrixd turn = new Matrixd { M01 = -1, M10 = 1, M22 = 1, M33 = 1 };
+            Vector3d.TransformCoordinates(inPlace, 0, ref turn, inPlace, 0, 1);
+            Assert.Equal(new Vector3d(-2, 1, 3), inPlace[0]);
             m.M33 = 0;
             Assert.Throws<ArgumentException>(() => Vector3d.TransformCoordinate(ref one, ref m));
         }

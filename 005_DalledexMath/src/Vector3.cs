@@ -543,9 +543,11 @@ namespace Dalledex.Math
             ref Matrix transform,
             out Vector3 result)
         {
-            result.X = (value.X * transform.M00) + (value.Y * transform.M01) + (value.Z * transform.M02);
-            result.Y = (value.X * transform.M10) + (value.Y * transform.M11) + (value.Z * transform.M12);
-            result.Z = (value.X * transform.M20) + (value.Y * transform.M21) + (value.Z * transform.M22);
+            // Built whole, so value is read in full before result, which may be value itself, changes.
+            result = new Vector3(
+                (value.X * transform.M00) + (value.Y * transform.M01) + (value.Z * transform.M02),
+                (value.X * transform.M10) + (value.Y * transform.M11) + (value.Z * transform.M12),
+                (value.X * transform.M20) + (value.Y * transform.M21) + (value.Z * transform.M22));
         }
 
         public static Vector3 TransformNormal(ref Vector3 value, ref Quaternion rotation)

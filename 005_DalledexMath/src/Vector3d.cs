@@ -611,8 +611,9 @@ namespace Dalledex.Math {
 		/// <param name="transform">The transformation <see cref="Matrixd"/>.</param>
 		/// <param name="result">[OutAttribute] The transformed <see cref="Vector3d"/>.</param>
 		public static void TransformCoordinate(ref Vector3d value, ref Matrixd transform, out Vector3d result) {
-			// The out overload fills result one field at a time after the throw check, so when it
-			// throws, result is never written.
+			// The out overload fills result whole after the throw check, so when it throws, result
+			// is never written, and value is read in full before result, which may be value itself,
+			// changes.
 			double divide = transform.M30 * value.X + transform.M31 * value.Y + transform.M32 * value.Z + transform.M33;
 			// Same epsilon guard as the returning overload. If the two are changed, change them
 			// together so both overloads reject the same matrices.
@@ -620,9 +621,9 @@ namespace Dalledex.Math {
 				throw new ArgumentException("Invalid matrix passed into TransformCoordinate", "transform");
 
 			double num = 1.0 / divide;
-			result.X = (value.X * transform.M00 + value.Y * transform.M01 + value.Z * transform.M02 + transform.M03) * num;
-			result.Y = (value.X * transform.M10 + value.Y * transform.M11 + value.Z * transform.M12 + transform.M13) * num;
-			result.Z = (value.X * transform.M20 + value.Y * transform.M21 + value.Z * transform.M22 + transform.M23) * num;
+			result = new Vector3d((value.X * transform.M00 + value.Y * transform.M01 + value.Z * transform.M02 + transform.M03) * num,
+			                      (value.X * transform.M10 + value.Y * transform.M11 + value.Z * transform.M12 + transform.M13) * num,
+			                      (value.X * transform.M20 + value.Y * transform.M21 + value.Z * transform.M22 + transform.M23) * num);
 		}
 
 		/// <summary>

@@ -52,6 +52,15 @@ namespace Dalledex.Tests
             Assert.Throws<ArgumentException>(() => service.Unsubscribe(Channel, callback));
             service.Subscribe<InformationMessage>(Channel, (channel, message) => { });
             Assert.Throws<ArgumentException>(() => service.Unsubscribe(Channel, callback));
+
+            List<string> received = new List<string>();
+            MessageHandler<InformationMessage> once = null;
+            once = (channel, message) => { received.Add("once " + message.Message); service.Unsubscribe(Other, once); };
+            service.Subscribe(Other, once);
+            service.Subscribe<InformationMessage>(Other, (channel, message) => received.Add("after " + message.Message));
+            service.Send(Other, new InformationMessage("topic", "1"));
+            service.Send(Other, new InformationMessage("topic", "2"));
+            Assert.Equal(new[] { "once 1", "after 1", "after 2" }, received);
         }
 
         [Fact]

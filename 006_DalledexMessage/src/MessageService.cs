@@ -297,8 +297,9 @@ namespace Dalledex.Message {
             if(! _callbacks.ContainsKey(channel))
                 return;
             
-            // Go through the callbacks
-            foreach(Delegate callback in _callbacks[channel]) {
+            // Go through a copy of the callbacks, so a callback may subscribe or unsubscribe on
+            // this channel while the message is delivered
+            foreach(Delegate callback in _callbacks[channel].ToArray()) {
                 // Reflection failures for an individual callback are swallowed so that the
                 // remaining subscribers still get the message.
                 try {

@@ -29,8 +29,9 @@ namespace Dalledex.Message {
 
         public override void Write(string value) {
             // Contains throws on null, so Write(null) raises ArgumentNullException rather than
-            // writing nothing.
-            if(value.Contains(Environment.NewLine)) {
+            // writing nothing. The buffered text is checked with the new piece too, so a newline
+            // written in pieces, such as "\r" then "\n", still ends the line.
+            if(value.Contains(Environment.NewLine) || (_builder + value).Contains(Environment.NewLine)) {
                 string remaining;
                 int index;
                 // Earlier partial text goes first, so a line split across several writes is sent

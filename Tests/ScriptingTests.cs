@@ -54,7 +54,7 @@ namespace Dalledex.Tests
         {
             IScriptEngine engine = CSharpEngine();
             Assert.Throws<CompileException>(() => engine.RunStaticMethod<string>("Greeter", "Greet", "Ada"));
-            engine.Add("public static string Greet(string name) { return new StringBuilder(\"Hello \").Append(name).ToString(); }", true, true, "Greeter");
+            engine.Add("public static string Greet(string name) { int unused; return new StringBuilder(\"Hello \").Append(name).ToString(); }", true, true, "Greeter");
             engine.AddFromFile(WriteFile("counter.cs", Counter), true, true, "Counter");
             Assert.Throws<CompileException>(() => engine.AddFromFile(Path.Combine(Folder, "missing.cs"), true, true, "Missing"));
             engine.Compile();
@@ -104,6 +104,7 @@ namespace Dalledex.Tests
             Assert.Equal(1, statics.GetField<int>("Made"));
             Assert.Equal("counter", statics.Method<string>("Describe"));
             Assert.IsType<InvalidOperationException>(Assert.Throws<RuntimeException>(() => statics.Method("Fail")).InnerException.InnerException);
+            Assert.Throws<RuntimeException>(() => statics.Method("NoSuchMethod"));
 
             Assert.Contains(engine.GetTypes(), t => t.Name == "Counter");
             Assert.Contains(engine.GetMethods("Counter"), m => m.Name == "Add");

@@ -214,6 +214,9 @@ namespace Dalledex.Scripting
 
 		public IScriptObject CreateInstance(string className, params object[] constructorArguments)
 		{
+			if (_compiledAssembly == null)
+				throw new CompileException("The system is not yet compiled.");
+
 			Type type = _compiledAssembly.GetType(className);
 			// The constructor is chosen by the argument list, and a type that is not found gives
 			// null.
@@ -318,8 +321,9 @@ namespace Dalledex.Scripting
 			if (cr == null)
 				throw new CompileException("An unknown assembly reference was made.");
 
-			// Check for any errors
-			if (cr.Errors.Count > 0)
+			// Check for any errors; warnings alone do not fail the compile, as
+			// TreatWarningsAsErrors is off, but an error lists them with the errors
+			if (cr.Errors.HasErrors)
 			{
 				compileErrors = new CompileError[cr.Errors.Count];
 				errors = "";

@@ -25,9 +25,9 @@ namespace Dalledex.Scripting
 			set
 			{
 				// Replacing the instance also replaces the lookup Type, so a type given to the
-				// two-argument constructor is dropped.
+				// two-argument constructor is dropped; null gives object, as in the constructor.
 				_instance = value;
-				_type = _instance.GetType();
+				_type = _instance == null ? typeof(object) : _instance.GetType();
 			}
 		}
 		#endregion
@@ -112,7 +112,8 @@ namespace Dalledex.Scripting
 			}
 			catch (Exception ex)
 			{
-				throw new RuntimeException("Error while invoking method [" + info.DeclaringType.Name + "." + method + "]", ex);
+				// A name that is not a public method leaves info null, so the lookup type names it.
+				throw new RuntimeException("Error while invoking method [" + (info == null ? _type : info.DeclaringType).Name + "." + method + "]", ex);
 			}
 		}
 

@@ -24,9 +24,16 @@ namespace FxGen
         public unsafe void Load(string fullpath)
         {
             // The ANSI copy lives in unmanaged memory, so the native loader receives a stable
-            // pointer.
+            // pointer; it is freed once the loader returns or throws.
             sbyte* pchar = (sbyte*)Marshal.StringToHGlobalAnsi(fullpath);
-            pbmp = Module1.xp(pgen, pchar);
+            try
+            {
+                pbmp = Module1.xp(pgen, pchar);
+            }
+            finally
+            {
+                Marshal.FreeHGlobal((IntPtr)pchar);
+            }
         }
         public unsafe void GetData(uint [] data)
         {

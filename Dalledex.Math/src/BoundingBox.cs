@@ -375,43 +375,34 @@ namespace Dalledex.Math
 
             float[] resultMin = new float[3];
             float[] resultMax = new float[3];
-            float value;
-            float x;
-            float y;
-            float z;
-
-            // Translation.
-            x = matrix.Translation.X;
-            y = matrix.Translation.Y;
-            z = matrix.Translation.Z;
 
             // The translation seeds both bounds. Each matrix term is then added to Min or Max
             // depending on which of its two products is smaller.
-            resultMin[0] = resultMax[0] = x;
-            resultMin[1] = resultMax[1] = y;
-            resultMin[2] = resultMax[2] = z;
+            resultMin[0] = resultMax[0] = matrix.Translation.X;
+            resultMin[1] = resultMax[1] = matrix.Translation.Y;
+            resultMin[2] = resultMax[2] = matrix.Translation.Z;
 
             // Find the minimum and maximum values.
             for (int row = 0; row < 3; ++row)
             {
                 for (int column = 0; column < 3; ++column)
                 {
-                    value = rotationMatrix[row, column] * currentMin[column];
-                    float temp = rotationMatrix[row, column] * currentMax[column];
+                    float fromMin = rotationMatrix[row, column] * currentMin[column];
+                    float fromMax = rotationMatrix[row, column] * currentMax[column];
 
                     // A negative matrix entry makes the Max coordinate give the smaller product,
                     // so the two products are compared instead of always pairing Min with Min. For
                     // example, an entry of -1 with an input range of 2 to 5 adds -5 to the min and
                     // -2 to the max.
-                    if (value < temp)
+                    if (fromMin < fromMax)
                     {
-                        resultMin[row] += value;
-                        resultMax[row] += temp;
+                        resultMin[row] += fromMin;
+                        resultMax[row] += fromMax;
                     }
                     else
                     {
-                        resultMin[row] += temp;
-                        resultMax[row] += value;
+                        resultMin[row] += fromMax;
+                        resultMax[row] += fromMin;
                     }
                 }
             }

@@ -40,7 +40,7 @@ namespace Dalledex.Math
 
         public static float Length(ref Vector2 value1)
         {
-            return (float)System.Math.Sqrt((double)(value1.X * value1.X + value1.Y * value1.Y));
+            return (float)System.Math.Sqrt(value1.X * value1.X + value1.Y * value1.Y);
         }
 
         public override bool Equals(object obj)

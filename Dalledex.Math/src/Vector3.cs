@@ -1,4 +1,5 @@
 using System;
+using Dalledex.Math.Single_Precision;
 
 namespace Dalledex.Math
 {
@@ -392,10 +393,10 @@ namespace Dalledex.Math
         {
             // There is no zero-length guard; a zero vector gets an infinite factor and its
             // components become NaN.
-            float v = 1.0f / Length(ref this);
-            X *= v;
-            Y *= v;
-            Z *= v;
+            float inverseLength = 1.0f / Length(ref this);
+            X *= inverseLength;
+            Y *= inverseLength;
+            Z *= inverseLength;
         }
 
         /// <summary>
@@ -419,7 +420,7 @@ namespace Dalledex.Math
         public static float Length(ref Vector3 value1)
         {
             // The square root is taken in double and the result narrowed back to float.
-            return (float)System.Math.Sqrt((double)LengthSquared(ref value1));
+            return (float)System.Math.Sqrt(LengthSquared(ref value1));
         }
 
         /// <summary>
@@ -440,7 +441,7 @@ namespace Dalledex.Math
         /// <returns></returns>
         public static float Distance(ref Vector3 value1, ref Vector3 value2)
         {
-            return (float)System.Math.Sqrt((double)DistanceSquared(ref value1, ref value2));
+            return (float)System.Math.Sqrt(DistanceSquared(ref value1, ref value2));
         }
 
         /// <summary>
@@ -461,38 +462,35 @@ namespace Dalledex.Math
         {
             // The fourth row of the matrix yields the homogeneous w used for the perspective
             // divide.
-            float num3 = ((value.X * transform.M30) + (value.Y * transform.M31)) + ((value.Z * transform.M32) + transform.M33);
+            float divide = ((value.X * transform.M30) + (value.Y * transform.M31)) + ((value.Z * transform.M32) + transform.M33);
             // A w within about 2.4e-7 of zero is rejected with ArgumentException instead of being
             // divided by.
-            if ((num3 < 2.3841858e-07f) && (num3 > -2.3841858e-07f))
+            if ((divide < Constants.Epsilon) && (divide > -Constants.Epsilon))
                 throw new ArgumentException("Invalid matrix passed into TransformCoordinate", "transform");
 
-            float num4 = 1f / num3;
-            Vector3 result = new Vector3(
-                (((value.X * transform.M00) + (value.Y * transform.M01)) + ((value.Z * transform.M02) + transform.M03)) * num4,
-                (((value.X * transform.M10) + (value.Y * transform.M11)) + ((value.Z * transform.M12) + transform.M13)) * num4,
-                (((value.X * transform.M20) + (value.Y * transform.M21)) + ((value.Z * transform.M22) + transform.M23)) * num4);
-            return result;
+            float inverseDivide = 1f / divide;
+            return new Vector3(
+                (((value.X * transform.M00) + (value.Y * transform.M01)) + ((value.Z * transform.M02) + transform.M03)) * inverseDivide,
+                (((value.X * transform.M10) + (value.Y * transform.M11)) + ((value.Z * transform.M12) + transform.M13)) * inverseDivide,
+                (((value.X * transform.M20) + (value.Y * transform.M21)) + ((value.Z * transform.M22) + transform.M23)) * inverseDivide);
         }
 
         public static void TransformCoordinate(ref Vector3 value, ref Matrix transform, out Vector3 result)
         {
             // Same w computation and near-zero rejection as the returning overload.
-            float num3 = ((value.X * transform.M30) + (value.Y * transform.M31)) + ((value.Z * transform.M32) + transform.M33);
-            if ((num3 < 2.3841858e-07f) && (num3 > -2.3841858e-07f))
+            float divide = ((value.X * transform.M30) + (value.Y * transform.M31)) + ((value.Z * transform.M32) + transform.M33);
+            if ((divide < Constants.Epsilon) && (divide > -Constants.Epsilon))
                 throw new ArgumentException("Invalid matrix passed into TransformCoordinate", "transform");
 
-            float num4 = 1f / num3;
+            float inverseDivide = 1f / divide;
             result = new Vector3(
-                (((value.X * transform.M00) + (value.Y * transform.M01)) + ((value.Z * transform.M02) + transform.M03)) * num4,
-                (((value.X * transform.M10) + (value.Y * transform.M11)) + ((value.Z * transform.M12) + transform.M13)) * num4,
-                (((value.X * transform.M20) + (value.Y * transform.M21)) + ((value.Z * transform.M22) + transform.M23)) * num4);
+                (((value.X * transform.M00) + (value.Y * transform.M01)) + ((value.Z * transform.M02) + transform.M03)) * inverseDivide,
+                (((value.X * transform.M10) + (value.Y * transform.M11)) + ((value.Z * transform.M12) + transform.M13)) * inverseDivide,
+                (((value.X * transform.M20) + (value.Y * transform.M21)) + ((value.Z * transform.M22) + transform.M23)) * inverseDivide);
         }
 
         public static Vector3 TransformCoordinate(ref Vector3 value, ref Quaternion rotation)
         {
-            const float num12 = 2f;
-
             // Rotates by the quaternion as v + 2w(q×v) + 2(q×(q×v)), where q is the quaternion's
             // vector part. This is only a pure rotation when the quaternion has unit length.
             var quatVec = new Vector3(rotation.X, rotation.Y, rotation.Z);
@@ -501,8 +499,8 @@ namespace Dalledex.Math
 
             // Scaling uv in place through out is valid here because each component is read before
             // it is written.
-            Multiply(ref uv, num12 * rotation.W, out uv);
-            Multiply(ref uuv, num12, out uuv);
+            Multiply(ref uv, Constants.Two * rotation.W, out uv);
+            Multiply(ref uuv, Constants.Two, out uuv);
 
             Vector3 result;
             Add(ref value, ref uv, out result);
@@ -512,14 +510,12 @@ namespace Dalledex.Math
 
         public static void TransformCoordinate(ref Vector3 value, ref Quaternion rotation, out Vector3 result)
         {
-            const float num12 = 2f;
-
             var quatVec = new Vector3(rotation.X, rotation.Y, rotation.Z);
             var uv = Cross(ref quatVec, ref value);
             var uuv = Cross(ref quatVec, ref uv);
 
-            Multiply(ref uv, (num12 * rotation.W), out uv);
-            Multiply(ref uuv, num12, out uuv);
+            Multiply(ref uv, (Constants.Two * rotation.W), out uv);
+            Multiply(ref uuv, Constants.Two, out uuv);
             Add(ref value, ref uv, out result);
             // result is both input and output; this works because each component is read before it
             // is written.
@@ -674,17 +670,17 @@ namespace Dalledex.Math
             // Cubic Hermite basis weights. At s = 0 only v1's weight is 1 and at s = 1 only v2's
             // weight is 1, so the curve starts at v1 and ends at v2; t1 and t2 are the tangents
             // there.
-            float num = s * s;
-            float num2 = s * num;
-            float num6 = (2f * num2 - 3f * num) + 1f;
-            float num5 = (-2f * num2) + (3f * num);
-            float num4 = (num2 - 2f * num) + s;
-            float num3 = num2 - num;
+            float sSquared = s * s;
+            float sCubed = s * sSquared;
+            float h1 = (2f * sCubed - 3f * sSquared) + 1f;
+            float h2 = (-2f * sCubed) + (3f * sSquared);
+            float h3 = (sCubed - 2f * sSquared) + s;
+            float h4 = sCubed - sSquared;
 
             return new Vector3(
-                num6 * v1.X + num5 * v2.X + num4 * t1.X + num3 * t2.X,
-                num6 * v1.Y + num5 * v2.Y + num4 * t1.Y + num3 * t2.Y,
-                num6 * v1.Z + num5 * v2.Z + num4 * t1.Z + num3 * t2.Z);
+                h1 * v1.X + h2 * v2.X + h3 * t1.X + h4 * t2.X,
+                h1 * v1.Y + h2 * v2.Y + h3 * t1.Y + h4 * t2.Y,
+                h1 * v1.Z + h2 * v2.Z + h3 * t1.Z + h4 * t2.Z);
         }
 
         public static Vector3 CatmullRom(
@@ -696,17 +692,17 @@ namespace Dalledex.Math
         {
             // Catmull-Rom weights, where the curve passes through v2 at s = 0 and through v3 at s
             // = 1; v1 and v4 only shape the tangents. The weights sum to 1 for every s.
-            float num = s * s;
-            float num2 = s * num;
-            float num6 = ((-0.5f * num2) + num) - (0.5f * s);
-            float num5 = ((1.5f * num2) - (2.5f * num)) + 1f;
-            float num4 = ((-1.5f * num2) + (2f * num)) + (0.5f * s);
-            float num3 = (0.5f * num2) - (0.5f * num);
+            float sSquared = s * s;
+            float sCubed = s * sSquared;
+            float weight1 = ((-0.5f * sCubed) + sSquared) - (0.5f * s);
+            float weight2 = ((1.5f * sCubed) - (2.5f * sSquared)) + 1f;
+            float weight3 = ((-1.5f * sCubed) + (2f * sSquared)) + (0.5f * s);
+            float weight4 = (0.5f * sCubed) - (0.5f * sSquared);
 
             return new Vector3(
-                num6 * v1.X + num5 * v2.X + num4 * v3.X + num3 * v4.X,
-                num6 * v1.Y + num5 * v2.Y + num4 * v3.Y + num3 * v4.Y,
-                num6 * v1.Z + num5 * v2.Z + num4 * v3.Z + num3 * v4.Z);
+                weight1 * v1.X + weight2 * v2.X + weight3 * v3.X + weight4 * v4.X,
+                weight1 * v1.Y + weight2 * v2.Y + weight3 * v3.Y + weight4 * v4.Y,
+                weight1 * v1.Z + weight2 * v2.Z + weight3 * v3.Z + weight4 * v4.Z);
         }
     }
 }

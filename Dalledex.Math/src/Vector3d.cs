@@ -1,5 +1,6 @@
 namespace Dalledex.Math {
 	using System;
+	using Dalledex.Math.Double_Precision;
 	
 	/// <summary>
 	/// Describes a 3D-vector.
@@ -500,12 +501,12 @@ namespace Dalledex.Math {
 		/// </summary>
 		public void Normalize() {
 			// A zero-length vector gives 1/0 = +Infinity here. Its components become NaN (0 × ∞),
-			// and no exception is thrown. For (3, 0, 4) the length is 5, num is 0.2, and the
-			// result is (0.6, 0, 0.8).
-			double num = 1.0 / (double) Length(ref this);
-			this.X *= num;
-			this.Y *= num;
-			this.Z *= num;
+			// and no exception is thrown. For (3, 0, 4) the length is 5, inverseLength is 0.2, and
+			// the result is (0.6, 0, 0.8).
+			double inverseLength = 1.0 / Length(ref this);
+			this.X *= inverseLength;
+			this.Y *= inverseLength;
+			this.Z *= inverseLength;
 		}
 
 		/// <summary>
@@ -529,7 +530,7 @@ namespace Dalledex.Math {
 		public static double Length(ref Vector3d value1) {
 			// Uses LengthSquared so that both share one dot-product path. Use LengthSquared
 			// directly when comparing lengths, to skip the square root.
-			return (double) System.Math.Sqrt(LengthSquared(ref value1));
+			return System.Math.Sqrt(LengthSquared(ref value1));
 		}
 
 		/// <summary>
@@ -554,7 +555,7 @@ namespace Dalledex.Math {
 		/// The distance between the two specified points.
 		/// </returns>
 		public static double Distance(ref Vector3d value1, ref Vector3d value2) {
-			return (double) System.Math.Sqrt(DistanceSquared(ref value1, ref value2));
+			return System.Math.Sqrt(DistanceSquared(ref value1, ref value2));
 		}
 
 		/// <summary>
@@ -591,17 +592,17 @@ namespace Dalledex.Math {
 			// machine epsilon of zero (2.22e-16) the projection is undefined, so the call throws
 			// rather than return infinite or NaN components. A point on the camera plane of a
 			// perspective matrix lands here.
-			if(divide < 2.220446049250313e-16 && divide > -2.220446049250313e-16)
+			if(divide < Constants.Epsilon && divide > -Constants.Epsilon)
 				throw new ArgumentException("Invalid matrix passed into TransformCoordinate", "transform");
 
 			// Taking the reciprocal once turns three divisions into three multiplications. With
 			// divide = 2, a transformed (4, 6, 8) becomes (2, 3, 4).
-			double num = 1.0 / divide;
+			double inverseDivide = 1.0 / divide;
 			// The matrix is applied as rows times a column vector, with M03, M13 and M23 as the
 			// translation. A matrix laid out the other way round gives a different result here.
-			return new Vector3d((value.X * transform.M00 + value.Y * transform.M01 + value.Z * transform.M02 + transform.M03) * num,
-			                     (value.X * transform.M10 + value.Y * transform.M11 + value.Z * transform.M12 + transform.M13) * num,
-			                     (value.X * transform.M20 + value.Y * transform.M21 + value.Z * transform.M22 + transform.M23) * num);
+			return new Vector3d((value.X * transform.M00 + value.Y * transform.M01 + value.Z * transform.M02 + transform.M03) * inverseDivide,
+			                     (value.X * transform.M10 + value.Y * transform.M11 + value.Z * transform.M12 + transform.M13) * inverseDivide,
+			                     (value.X * transform.M20 + value.Y * transform.M21 + value.Z * transform.M22 + transform.M23) * inverseDivide);
 		}
 
 		/// <summary>
@@ -617,13 +618,13 @@ namespace Dalledex.Math {
 			double divide = transform.M30 * value.X + transform.M31 * value.Y + transform.M32 * value.Z + transform.M33;
 			// Same epsilon guard as the returning overload. If the two are changed, change them
 			// together so both overloads reject the same matrices.
-			if(divide < 2.220446049250313e-16 && divide > -2.220446049250313e-16)
+			if(divide < Constants.Epsilon && divide > -Constants.Epsilon)
 				throw new ArgumentException("Invalid matrix passed into TransformCoordinate", "transform");
 
-			double num = 1.0 / divide;
-			result = new Vector3d((value.X * transform.M00 + value.Y * transform.M01 + value.Z * transform.M02 + transform.M03) * num,
-			                      (value.X * transform.M10 + value.Y * transform.M11 + value.Z * transform.M12 + transform.M13) * num,
-			                      (value.X * transform.M20 + value.Y * transform.M21 + value.Z * transform.M22 + transform.M23) * num);
+			double inverseDivide = 1.0 / divide;
+			result = new Vector3d((value.X * transform.M00 + value.Y * transform.M01 + value.Z * transform.M02 + transform.M03) * inverseDivide,
+			                      (value.X * transform.M10 + value.Y * transform.M11 + value.Z * transform.M12 + transform.M13) * inverseDivide,
+			                      (value.X * transform.M20 + value.Y * transform.M21 + value.Z * transform.M22 + transform.M23) * inverseDivide);
 		}
 
 		/// <summary>
@@ -639,17 +640,17 @@ namespace Dalledex.Math {
 			// This is the rotation v' = v + 2w(q × v) + 2(q × (q × v)), where q is the vector part
 			// of the quaternion. It equals q v q* only when the quaternion has unit length; a
 			// non-unit quaternion also scales and skews the result.
-			Vector3d vector3d = new Vector3d(rotation.X, rotation.Y, rotation.Z);
-			Vector3d vector3d1 = Cross(ref vector3d, ref value);
-			Vector3d vector3d2 = Cross(ref vector3d, ref vector3d1);
+			Vector3d quatVec = new Vector3d(rotation.X, rotation.Y, rotation.Z);
+			Vector3d uv = Cross(ref quatVec, ref value);
+			Vector3d uuv = Cross(ref quatVec, ref uv);
 			// The factor 2w is folded into one scalar multiply. For a 90° turn about Z, q = (0, 0,
 			// 0.7071) and w = 0.7071. Rotating (1, 0, 0) gives (0, 1, 0).
-			Multiply(ref vector3d1, 2d * rotation.W, out vector3d1);
-			Multiply(ref vector3d2, 2d, out vector3d2);
+			Multiply(ref uv, Constants.Two * rotation.W, out uv);
+			Multiply(ref uuv, Constants.Two, out uuv);
 			// The order of the two adds does not change the value, but result must be written by
 			// the first Add before it is read as input to the second.
-			Add(ref value, ref vector3d1, out result);
-			Add(ref result, ref vector3d2, out result);
+			Add(ref value, ref uv, out result);
+			Add(ref result, ref uuv, out result);
 			return result;
 		}
 
@@ -663,13 +664,13 @@ namespace Dalledex.Math {
 		{
 			// Same formula as the returning overload. The second Add reads result as both input
 			// and output, which is fine because each component is read before it is written.
-			Vector3d vector3d = new Vector3d(rotation.X, rotation.Y, rotation.Z);
-			Vector3d vector3d1 = Cross(ref vector3d, ref value);
-			Vector3d vector3d2 = Cross(ref vector3d, ref vector3d1);
-			Multiply(ref vector3d1, 2d * rotation.W, out vector3d1);
-			Multiply(ref vector3d2, 2d, out vector3d2);
-			Add(ref value, ref vector3d1, out result);
-			Add(ref result, ref vector3d2, out result);
+			Vector3d quatVec = new Vector3d(rotation.X, rotation.Y, rotation.Z);
+			Vector3d uv = Cross(ref quatVec, ref value);
+			Vector3d uuv = Cross(ref quatVec, ref uv);
+			Multiply(ref uv, Constants.Two * rotation.W, out uv);
+			Multiply(ref uuv, Constants.Two, out uuv);
+			Add(ref value, ref uv, out result);
+			Add(ref result, ref uuv, out result);
 		}
 		
 		/// <summary>
@@ -889,15 +890,15 @@ namespace Dalledex.Math {
 		///<returns>A vector that is the result of the Catmull-Rom interpolation.</returns>
 		public static Vector3d CatmullRom(ref Vector3d v1, ref Vector3d v2, ref Vector3d v3, ref Vector3d v4, double s) {
 			// These are the Catmull-Rom weights with tension 0.5. The curve passes through v2 at s
-			// = 0 (weight e = 1) and v3 at s = 1 (weight f = 1). v1 and v4 only shape the
+			// = 0 (weight2 = 1) and v3 at s = 1 (weight3 = 1). v1 and v4 only shape the
 			// tangents. At s = 0.5 the weights are -0.0625, 0.5625, 0.5625 and -0.0625.
-			double a = s * s;
-			double b = s * a;
-			double d = -(((.5 * b) - a) + (.5 * s));
-			double e = ((1.5 * b) - (2.5 * a)) + 1.0;
-			double f = ((-1.5 * b) + (2.0 * a)) + (.5 * s);
-			double g = (.5 * b) - (.5 * a);
-			return new Vector3d(d * v1.X + e * v2.X + f * v3.X + g * v4.X, d * v1.Y + e * v2.Y + f * v3.Y + g * v4.Y, d * v1.Z + e * v2.Z + f * v3.Z + g * v4.Z);
+			double sSquared = s * s;
+			double sCubed = s * sSquared;
+			double weight1 = -(((.5 * sCubed) - sSquared) + (.5 * s));
+			double weight2 = ((1.5 * sCubed) - (2.5 * sSquared)) + 1.0;
+			double weight3 = ((-1.5 * sCubed) + (2.0 * sSquared)) + (.5 * s);
+			double weight4 = (.5 * sCubed) - (.5 * sSquared);
+			return new Vector3d(weight1 * v1.X + weight2 * v2.X + weight3 * v3.X + weight4 * v4.X, weight1 * v1.Y + weight2 * v2.Y + weight3 * v3.Y + weight4 * v4.Y, weight1 * v1.Z + weight2 * v2.Z + weight3 * v3.Z + weight4 * v4.Z);
 		}
 		#endregion
 	}

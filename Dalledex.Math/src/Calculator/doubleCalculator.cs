@@ -14,12 +14,12 @@ namespace Dalledex.Math.Calculator
 
         public double Scale(double a, double b)
         {
-            return (double)(a * b);
+            return a * b;
         }
 
         public double IntervalSize(double a, double b)
         {
-            return System.Math.Abs((double)b - a);
+            return System.Math.Abs(b - a);
         }
 
         public bool Equals(double a, double b)

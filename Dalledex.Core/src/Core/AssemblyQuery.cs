@@ -78,16 +78,16 @@ namespace Dalledex.Core
             return informations;
         }
 
-        public PluginInformation GetPluginInformation(AssemblyName name, string type)
+        public PluginInformation GetPluginInformation(AssemblyName name, string typeName)
         {
             Assembly assembly = Assembly.Load(name);
 
             // The lookup is case sensitive and returns null instead of throwing when the type is
             // not found.
-            Type obj = assembly.GetType(type, false, false);
-            if (obj == null)
+            Type type = assembly.GetType(typeName, false, false);
+            if (type == null)
                 return null;
-            return new PluginInformation(obj);
+            return new PluginInformation(type);
         }
     }
 }

@@ -410,8 +410,8 @@ namespace Dalledex.Core
 					return Assembly.GetExecutingAssembly();
 				if (_references.ContainsKey(name.FullName))
 				{
-					Assembly ass = Assembly.LoadFrom(_references[name.FullName].CodeBase);
-					if (ass != null) return ass;
+					Assembly assembly = Assembly.LoadFrom(_references[name.FullName].CodeBase);
+					if (assembly != null) return assembly;
 				}
 				AssemblyName[] names = Assembly.GetExecutingAssembly().GetReferencedAssemblies();
 				foreach (AssemblyName refName in names)
@@ -419,8 +419,8 @@ namespace Dalledex.Core
 					if (refName.FullName == name.FullName)
 					{
 						// These names carry no CodeBase, so they are loaded by name.
-						Assembly ass = Assembly.Load(refName);
-						if (ass != null) return ass;
+						Assembly assembly = Assembly.Load(refName);
+						if (assembly != null) return assembly;
 					}
 				}
 			}
@@ -469,10 +469,10 @@ namespace Dalledex.Core
 				// containing the name wins; throwOnError throws only once none of them holds it.
 				foreach (AssemblyName an in _references.Values)
 				{
-					Assembly ass = GetAssembly(an);
-					if (ass == null)
+					Assembly assembly = GetAssembly(an);
+					if (assembly == null)
 						continue;
-					if ((t = ass.GetType(name, false, ignoreCase)) != null)
+					if ((t = assembly.GetType(name, false, ignoreCase)) != null)
 						break;
 				}
 				if (t == null && throwOnError)

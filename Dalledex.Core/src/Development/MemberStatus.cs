@@ -171,7 +171,7 @@ namespace Dalledex.Development
             }
             else
             {
-                string typename;
+                string idPrefix;
                 string memberName = "";
                 switch (_memberType)
                 {
@@ -179,12 +179,12 @@ namespace Dalledex.Development
                     // reflected names .ctor and .cctor as #ctor and #cctor. Example: a property Hi
                     // on type Dalledex.Foo gives "P:" and ".Hi", so the search key becomes
                     // "P:Dalledex.Foo.Hi".
-                    case MemberTypes.Constructor: typename = "M:"; memberName = "." + Name.Replace('.', '#'); break;
-                    case MemberTypes.Method: typename = "M:"; memberName = "." + Name; break;
-                    case MemberTypes.Field: typename = "F:"; memberName = "." + Name; break;
-                    case MemberTypes.Property: typename = "P:"; memberName = "." + Name; break;
-                    case MemberTypes.Event: typename = "E:"; memberName = "." + Name; break;
-                    default: typename = "T:"; break;
+                    case MemberTypes.Constructor: idPrefix = "M:"; memberName = "." + Name.Replace('.', '#'); break;
+                    case MemberTypes.Method: idPrefix = "M:"; memberName = "." + Name; break;
+                    case MemberTypes.Field: idPrefix = "F:"; memberName = "." + Name; break;
+                    case MemberTypes.Property: idPrefix = "P:"; memberName = "." + Name; break;
+                    case MemberTypes.Event: idPrefix = "E:"; memberName = "." + Name; break;
+                    default: idPrefix = "T:"; break;
                 }
 
                 // The ID is the key itself, or the key followed by a parameter list or generic
@@ -192,7 +192,7 @@ namespace Dalledex.Development
                 // but "M:Dalledex.Foo.BarBaz" does not. SelectSingleNode returns the first match in
                 // document order, so all overloads get the first one's notes. The path starts below
                 // the root element, matching the doc/members/member layout.
-                string key = typename + _typeInfo.FullyQualifiedTypeName + memberName;
+                string key = idPrefix + _typeInfo.FullyQualifiedTypeName + memberName;
                 string match = "[@name='" + key + "' or starts-with(@name,'" + key + "(') or starts-with(@name,'" + key + "``')]";
                 string xPath = "members/member" + match + "/summary";
 
@@ -217,11 +217,11 @@ namespace Dalledex.Development
                 return;
             
             //Trim leading and trailing space around notes
-            string rawTemp = node.InnerXml.Trim();
+            string notes = node.InnerXml.Trim();
             
             //Trim leading and trailing space around newlines inside notes,
             //   ex: \r<     Notes         >\n
-            string[] lines = rawTemp.Split('\n');
+            string[] lines = notes.Split('\n');
             // Splitting on '\n' leaves a '\r' at the end of each line that had a Windows line
             // ending, and the per-line Trim removes it. Example: "Gets X\r\n      and Y" becomes
             // "Gets X" + NewLine + "and Y" + NewLine.
@@ -239,11 +239,11 @@ namespace Dalledex.Development
         /// type the member was obtained through, so the documentation key is that type's name
         /// followed by the member name.
         /// </summary>
-        static internal MemberStatus CreateFromMemberInfo(MemberInfo type, XmlDocument xmlDocNotes)
+        static internal MemberStatus CreateFromMemberInfo(MemberInfo member, XmlDocument xmlDocNotes)
         {
-            CompletionStatusAttribute csa = CompletionStatusAttribute.CompletionStatusFromMemberInfo(type);
-            return new MemberStatus(type.Name, type.ToString(), 
-                type.MemberType, new TypeInformation(type.ReflectedType), csa, xmlDocNotes);
+            CompletionStatusAttribute csa = CompletionStatusAttribute.CompletionStatusFromMemberInfo(member);
+            return new MemberStatus(member.Name, member.ToString(), 
+                member.MemberType, new TypeInformation(member.ReflectedType), csa, xmlDocNotes);
         }
     }
 }

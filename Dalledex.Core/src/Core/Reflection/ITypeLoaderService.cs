@@ -5,7 +5,7 @@ using System.Reflection;
 namespace Dalledex.Core.Reflection
 {
     [CompletionStatus(DevelopmentState.Complete, UnitTestedPercent=100, Notes="Tested via DoubleDispatch Tests")]
-    public delegate object MethodInfoDelegate(object target, params object[] paramters);
+    public delegate object MethodInfoDelegate(object target, params object[] parameters);
 
     [CompletionStatus(DevelopmentState.Complete, UnitTestedPercent=100)]
     public interface ITypeLoaderService

@@ -22,7 +22,7 @@ namespace Dalledex.Core.Reflection
         [CompletionStatus(DevelopmentState.Complete, UnitTestedPercent = 100)]
         public IList<T> InstanceAllTypes<T>(string assemblyFile, params object[] args)
         {
-            List<T> types = new List<T>();
+            List<T> instances = new List<T>();
             AssemblyName name = AssemblyName.GetAssemblyName(assemblyFile);
             Assembly assembly = Assembly.Load(name);
             Type invokeType = typeof(T);
@@ -46,10 +46,9 @@ namespace Dalledex.Core.Reflection
                     continue;
 
                 // Any exception from the constructor reaches the caller.
-                object obj = ci.Invoke(args);
-                types.Add((T)obj);
+                instances.Add((T)ci.Invoke(args));
             }
-            return types;
+            return instances;
         }
 
         [CompletionStatus(DevelopmentState.Complete, UnitTestedPercent = 100)]
@@ -58,7 +57,7 @@ namespace Dalledex.Core.Reflection
             // The query runs in a throwaway AppDomain that is unloaded afterwards, so assemblies
             // read here do not stay loaded in the caller's domain.
             AppDomain domain = AppDomain.CreateDomain("AssemblyQuery Loader");
-            List<TypeInformation> _infos;
+            List<TypeInformation> infos;
             try
             {
                 AssemblyQuery query = domain.CreateInstanceAndUnwrap(
@@ -67,7 +66,7 @@ namespace Dalledex.Core.Reflection
 
                 // The result is used after the domain is unloaded, so it has to be passed back to
                 // this domain as a copy.
-                _infos = query.GetTypeInformations(AssemblyName.GetAssemblyName(assemblyFile));
+                infos = query.GetTypeInformations(AssemblyName.GetAssemblyName(assemblyFile));
             }
             finally
             {
@@ -75,28 +74,28 @@ namespace Dalledex.Core.Reflection
                 AppDomain.Unload(domain);
             }
 
-            return _infos;
+            return infos;
         }
 
         [CompletionStatus(DevelopmentState.Complete, UnitTestedPercent=100)]
         public IList<TypeInformation> GetAllTypes<T>(string assemblyFile)
         {
             AppDomain domain = AppDomain.CreateDomain("AssemblyQuery Loader");
-            List<TypeInformation> _infos;
+            List<TypeInformation> infos;
             try
             {
                 AssemblyQuery query = domain.CreateInstanceAndUnwrap(
                     "Dalledex.Core",
                     "Dalledex.Core.AssemblyQuery") as AssemblyQuery;
 
-                _infos = query.GetTypeInformations( typeof(T), AssemblyName.GetAssemblyName(assemblyFile));
+                infos = query.GetTypeInformations( typeof(T), AssemblyName.GetAssemblyName(assemblyFile));
             }
             finally
             {
                 AppDomain.Unload(domain);
             }
 
-            return _infos;
+            return infos;
         }
 
         public T InstanceType<T>(string assemblyName, string typeName, object[] args, bool throwOnError)
@@ -109,9 +108,7 @@ namespace Dalledex.Core.Reflection
             // Resolution order is Type.GetType, then the ITypeResolutionService if one is
             // registered, and finally loading the assembly by assemblyName. Only that last step
             // throws when throwOnError is set, so the service does not end the search early.
-            Type type = null;
-
-            type = Type.GetType(typeName);
+            Type type = Type.GetType(typeName);
 
             if (type == null)
             {
@@ -147,12 +144,11 @@ namespace Dalledex.Core.Reflection
 
         public T InstanceType<T>(Type type, object[] args, bool throwOnError)
         {
-            T obj = default(T);
             try
             {
                 // With throwOnError false, every failure, including a failed cast to T or a null
                 // type, gives default(T).
-                obj = (T)Activator.CreateInstance(
+                return (T)Activator.CreateInstance(
                     type,
                     BindingFlags.CreateInstance,
                     null,
@@ -166,8 +162,6 @@ namespace Dalledex.Core.Reflection
                     throw error;
                 return default(T);
             }
-
-            return obj;
         }
     }
 }

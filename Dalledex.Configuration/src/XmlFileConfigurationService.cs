@@ -70,7 +70,7 @@ namespace Dalledex.Configuration
                 }
 
                 string[] referencePaths = _xmlHandler.GetPaths("Dalledex/Core/References", "Path");
-                List<string> language = new List<string>();
+                List<string> assemblyPaths = new List<string>();
                 foreach (string path in referencePaths)
                 {
                     // References without a usable Path value fall back to ".", so their assemblies
@@ -79,11 +79,11 @@ namespace Dalledex.Configuration
                     string[] assemblies = _xmlHandler.ReadValueArray<string>(path, "Assembly");
                     for (int i = 0; i < assemblies.Length; i++)
                     {
-                        language.Add(Path.Combine(processingPath, assemblies[i]));
+                        assemblyPaths.Add(Path.Combine(processingPath, assemblies[i]));
                     }
                 }
 
-                return language.ToArray();
+                return assemblyPaths.ToArray();
             }
         }
 

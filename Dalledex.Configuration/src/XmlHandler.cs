@@ -219,8 +219,6 @@ namespace Dalledex.Configuration
         public void WriteValue<T>(string xPath, string valueAttributeName, T value)
             where T : IConvertible
         {
-            Type type = typeof(T);
-
             if (_xmlDataStore == null) return;
             if (String.IsNullOrEmpty(xPath)) xPath = "";
             lock (this)
@@ -255,8 +253,6 @@ namespace Dalledex.Configuration
         public void WriteValueArray<T>(string xPath, string valueElementName, T[] values)
             where T : IConvertible
         {
-            Type type = typeof(T);
-
             if (_xmlDataStore == null) return;
             if (String.IsNullOrEmpty(xPath)) xPath = "";
             lock (this)
@@ -289,8 +285,7 @@ namespace Dalledex.Configuration
                 XmlNode settingNode = FindSetting(xPath, false);
                 if (settingNode == null) return null;
 
-                Type type = typeof(T);
-                return XmlHandler.DeserializeObjectFromString(settingNode.InnerXml, type) as T;
+                return XmlHandler.DeserializeObjectFromString(settingNode.InnerXml, typeof(T)) as T;
             }
         }
 
@@ -352,8 +347,8 @@ namespace Dalledex.Configuration
 
                 for (int i = 0; i < nodes.Count; i++)
                 {
-                    object tmpResult = Convert.ChangeType(nodes[i].InnerText, typeof(T));
-                    if (tmpResult != null) result[i] = (T)tmpResult;
+                    object converted = Convert.ChangeType(nodes[i].InnerText, typeof(T));
+                    if (converted != null) result[i] = (T)converted;
                 }
 
                 return result;
@@ -367,14 +362,14 @@ namespace Dalledex.Configuration
         public string[] GetPaths(string xPath, string keyAttributeName)
         {
             string[] paths = xPath.Split('/');
-            StringBuilder tmpTest = new StringBuilder();
+            StringBuilder parentPath = new StringBuilder();
             for (int i = 0; i < paths.Length - 1; i++)
             {
-                tmpTest.Append(paths[i]);
-                if (i != paths.Length - 2) tmpTest.Append('/');
+                parentPath.Append(paths[i]);
+                if (i != paths.Length - 2) parentPath.Append('/');
             }
 
-            XmlNode settingNode = FindSetting(tmpTest.ToString(), false);
+            XmlNode settingNode = FindSetting(parentPath.ToString(), false);
             if (settingNode == null) return new string[0];
 
             XmlNodeList nodeSet = settingNode.SelectNodes(paths[paths.Length - 1] + "[@" + keyAttributeName + "]");
@@ -401,7 +396,7 @@ namespace Dalledex.Configuration
                 settings.CloseOutput = true;
                 settings.Indent = true;
                 settings.IndentChars = "\t";
-                settings.Encoding = (Encoding.UTF8);
+                settings.Encoding = Encoding.UTF8;
                 // Fragment conformance together with the empty namespace entry keeps the output
                 // free of xmlns declarations, so it can sit inside an existing element's InnerXml.
                 settings.ConformanceLevel = ConformanceLevel.Fragment;
@@ -478,48 +473,48 @@ namespace Dalledex.Configuration
 
             for (int i = 0; i < settingPath.Length; i++)
             {
-                string path1 = settingPath[i];
+                string segment = settingPath[i];
                 string keyName = "KeyName";
                 string keyValue = "";
 
-                bool parseSyntax = path1.Contains("[") && path1.Contains("]");
+                bool parseSyntax = segment.Contains("[") && segment.Contains("]");
 
                 // Only a plain first segment can redirect the walk into an external section's
                 // document; nodes created below it then belong to that document.
                 if (i == 0 && !parseSyntax)
                 {
-                    XmlDocument tmpXmlDoc;
-                    if (_xmlExternalStoreHash.TryGetValue(path1, out tmpXmlDoc))
+                    XmlDocument externalDocument;
+                    if (_xmlExternalStoreHash.TryGetValue(segment, out externalDocument))
                     {
-                        currentNode = tmpXmlDoc.DocumentElement;
+                        currentNode = externalDocument.DocumentElement;
                     }
                 }
 
-                XmlNode node = currentNode.SelectSingleNode(path1);
+                XmlNode node = currentNode.SelectSingleNode(segment);
                 if (node == null && create)
                 {
                     if (parseSyntax)
                     {
-                        int index = path1.IndexOf('[');
+                        int index = segment.IndexOf('[');
 
-                        string tmpPath = path1.Substring(index + 1, path1.Length - index - 2);
-                        path1 = path1.Substring(0, index);
-                        if (tmpPath[0] != '@') throw new XmlException("XPath creation is only supported with [@Key='Value'] syntax");
-                        tmpPath = tmpPath.Substring(1);
-                        index = tmpPath.IndexOf('=');
+                        string keyExpression = segment.Substring(index + 1, segment.Length - index - 2);
+                        segment = segment.Substring(0, index);
+                        if (keyExpression[0] != '@') throw new XmlException("XPath creation is only supported with [@Key='Value'] syntax");
+                        keyExpression = keyExpression.Substring(1);
+                        index = keyExpression.IndexOf('=');
                         if (index == -1) throw new XmlException("XPath creation is only supported with [@Key='Value'] syntax");
-                        keyName = tmpPath.Substring(0, index);
-                        keyValue = tmpPath.Substring(index + 1);
+                        keyName = keyExpression.Substring(0, index);
+                        keyValue = keyExpression.Substring(index + 1);
                         // Strips one matching quote from each end, so 'Value' becomes Value; an
                         // unquoted value is kept exactly as written.
                         if (keyValue[0] == '\'' || keyValue[0] == '"') keyValue = keyValue.Substring(1, keyValue.Length - 2);
 
-                        node = currentNode.AppendChild(currentNode.OwnerDocument.CreateElement(path1));
+                        node = currentNode.AppendChild(currentNode.OwnerDocument.CreateElement(segment));
                         node.Attributes.Append(currentNode.OwnerDocument.CreateAttribute(keyName)).Value = keyValue;
                     }
                     else
                     {
-                        node = currentNode.AppendChild(currentNode.OwnerDocument.CreateElement(path1));
+                        node = currentNode.AppendChild(currentNode.OwnerDocument.CreateElement(segment));
                     }
                 }
                 else if (node == null) return null;

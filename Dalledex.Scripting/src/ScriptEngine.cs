@@ -162,7 +162,6 @@ namespace Dalledex.Scripting
 		public object RunStaticMethod(string className, string function, params object[] arguments)
 		{
 			Type type;
-			Exception ex;
 			MethodInfo info;
 
 			if (_compiledAssembly == null)
@@ -174,9 +173,8 @@ namespace Dalledex.Scripting
 				// namespace, so their plain name is enough.
 				type = _compiledAssembly.GetType(className);
 			}
-			catch (Exception e)
+			catch (Exception ex)
 			{
-				ex = e;
 				throw new RuntimeException("Cannot find the correct assembly '" + className + "'." + Environment.NewLine + ex.Message, ex);
 			}
 
@@ -184,9 +182,8 @@ namespace Dalledex.Scripting
 			{
 				info = type.GetMethod(function);
 			}
-			catch (Exception e)
+			catch (Exception ex)
 			{
-				ex = e;
 				string items = Environment.NewLine + "Found Items: ";
 				foreach (Type t in _compiledAssembly.GetTypes())
 					items += (t.ToString() + " ");
@@ -200,9 +197,8 @@ namespace Dalledex.Scripting
 				// exception thrown by the script, becomes a RuntimeException.
 				return info.Invoke(null, arguments);
 			}
-			catch (Exception e)
+			catch (Exception ex)
 			{
-				ex = e;
 				throw new RuntimeException("Calling function " + className + "." + function + "() failed." + Environment.NewLine + ex.Message, ex);
 			}
 		}
@@ -217,7 +213,6 @@ namespace Dalledex.Scripting
 			if (_compiledAssembly == null)
 				throw new CompileException("The system is not yet compiled.");
 
-			Type type = _compiledAssembly.GetType(className);
 			// The constructor is chosen by the argument list, and a type that is not found gives
 			// null.
 			object instance = _compiledAssembly.CreateInstance(className, false, BindingFlags.CreateInstance, null, constructorArguments, null, null);
@@ -247,7 +242,7 @@ namespace Dalledex.Scripting
 
 		public void Reset()
 		{
-			Assembly executingAssembly;
+			Assembly entryAssembly;
 			AssemblyName[] referencedAssemblyNames;
 			Module[] referencedModules;
 
@@ -256,22 +251,22 @@ namespace Dalledex.Scripting
 			// then the path of each assembly it references, each loaded to learn its location.
 			ReferencedAssemblies.Clear();
 
-			executingAssembly = Assembly.GetEntryAssembly();
+			entryAssembly = Assembly.GetEntryAssembly();
 
 			// Get a list of our referenced assemblies
-			referencedAssemblyNames = executingAssembly.GetReferencedAssemblies();
-			referencedModules = Assembly.GetEntryAssembly().GetModules();
+			referencedAssemblyNames = entryAssembly.GetReferencedAssemblies();
+			referencedModules = entryAssembly.GetModules();
 
-			ReferencedAssemblies.Add(executingAssembly.Location);
+			ReferencedAssemblies.Add(entryAssembly.Location);
 
-			foreach (Module asmbl in referencedModules)
-				ReferencedAssemblies.Add(asmbl.FullyQualifiedName);
+			foreach (Module module in referencedModules)
+				ReferencedAssemblies.Add(module.FullyQualifiedName);
 
 			// Add them to our list
-			foreach (AssemblyName asmblyName in referencedAssemblyNames)
+			foreach (AssemblyName referencedName in referencedAssemblyNames)
 			{
-				Assembly asmbly = Assembly.Load(asmblyName.FullName);
-				ReferencedAssemblies.Add(asmbly.Location);
+				Assembly referencedAssembly = Assembly.Load(referencedName.FullName);
+				ReferencedAssemblies.Add(referencedAssembly.Location);
 			}
 
 			_compiledAssembly = null;
@@ -350,7 +345,6 @@ namespace Dalledex.Scripting
 			if (_compiledAssembly == null)
 				throw new Exception("The system is not yet compiled.");
 
-			Module[] m = _compiledAssembly.GetLoadedModules();
 			// The type lookup ignores case and throws when the type is absent, unlike GetType,
 			// which returns null.
 			return _compiledAssembly.GetType(module, true, true).GetMethods();

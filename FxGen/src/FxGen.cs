@@ -40,14 +40,12 @@ namespace FxGen
             int i;
             uint* puint;
 
-            NBitmap* bmp;
-            bmp = pbmp;
             // Pixel pointer and dimensions are read at fixed byte offsets in the native bitmap:
             // pixels at 312, the two dimensions right after that pointer, whatever its size.
-            puint = *(uint**)((nint)bmp + 312);
+            puint = *(uint**)((nint)pbmp + 312);
             // Pixel count is the product of the two ints, e.g. 256 by 256 gives 65536; data must
             // hold at least that many elements.
-            int total = *(int*)((nint)bmp + 312 + sizeof(uint*) + 4) * *(int*)((nint)bmp + 312 + sizeof(uint*));
+            int total = *(int*)((nint)pbmp + 312 + sizeof(uint*) + 4) * *(int*)((nint)pbmp + 312 + sizeof(uint*));
             for (i = 0; i < total; i++){
                 data[i] = *puint;
                 puint++;
